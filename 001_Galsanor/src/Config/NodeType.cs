@@ -1,0 +1,7 @@
+namespace Galsanor.Config
+{
+	public enum NodeType
+	{
+		Root, Bus, Channel, Counter, Container, Item
+	}
+}
