@@ -1,5 +1,4 @@
 using Galsanor.Comms.Win;
-using SerialPortEx;
 using System;
 using System.IO.Ports;
 
@@ -47,7 +46,7 @@ namespace Galsanor.Comms.Connections
             get { return port.PortName; }
         }
 
-        void Port_ErrorReceived(object sender, MySerialErrorReceivedEventArgs e){
+        void Port_ErrorReceived(object sender, SerialErrorReceivedEventArgs e){
          }
 
         /// <summary>
@@ -102,9 +101,7 @@ namespace Galsanor.Comms.Connections
         protected override void InternalPurgeComms(PurgeFlags what)
         { if (State != ConnectionState.OPENED)
                 return;
-            // WinPort.PurgeComms takes the transmit flag first and the receive flag second, while
-            // this call passes RX first.
-            port.PurgeComms( what.HasFlag(PurgeFlags.RX), what.HasFlag(PurgeFlags.TX));
+            port.PurgeComms( what.HasFlag(PurgeFlags.TX), what.HasFlag(PurgeFlags.RX));
 	    }
 
         public override void SetStopBits(StopBits stopBits)

@@ -651,20 +651,4 @@ namespace Galsanor.Core.Runtime
 
         #endregion
     }
-
-    /// <summary> Represent bus connection states. </summary>
-    /// <remarks> Client should reference this type using 'BusState' name. </remarks>
-    public enum BusState
-    {
-        /// <summary> Bus connection is terminated and no further connection attempt would be made. </summary>
-        Stop = ConnectionState.Closed,
-        /// <summary> Bus connection is not opened, but would be opened automatically. </summary>
-        StartRequired = ConnectionState.Closed + 3,
-        /// <summary> Bus connection is opening. </summary>
-        Opening = ConnectionState.Opening,
-        /// <summary> Bus connection is opended. </summary>
-        Connected = ConnectionState.Open,
-        /// <summary> Bus connection is closing. </summary>
-        Closing = ConnectionState.Closing
-    }
 }

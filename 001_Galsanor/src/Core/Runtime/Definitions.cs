@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using Galsanor.Comms.Connections;
 
 namespace Galsanor.Core.Runtime
 {
@@ -42,19 +43,19 @@ namespace Galsanor.Core.Runtime
         /// <summary>
         /// Драйвер порта выполняет переход в соединённое состояние.
         /// </summary>
-        Connecting,
+        Connecting = ConnectionState.Opening,
         /// <summary>
         /// Шина соединения с прибором установлена. Можно осуществлять обмен данными.
         /// </summary>
-        Connected,
+        Connected = ConnectionState.Open,
         /// <summary>
         /// Драйвер последоватльного порта выполняет переход в отсоединённое состояние.
         /// </summary>
-        Disconnecting,
+        Disconnecting = ConnectionState.Closing,
         /// <summary>
-        /// В MS Windows отсутствует аппаратный COM-порт, запрошенный в данный момент.
+        /// Шина запущена, соединение закрыто: поток шины его откроет.
         /// </summary>
-        StartRequired,
+        StartRequired = ConnectionState.Closed,
         /// <summary>
         /// Последовательный порт остановлен по запросу службы.
         /// </summary>
