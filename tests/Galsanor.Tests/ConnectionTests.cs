@@ -74,6 +74,21 @@ namespace Galsanor.Tests
         }
 
         [Fact]
+        public void RadiusOpenWithoutAGatewayFailsWithTheBusBackOff()
+        {
+            // no gateway listens (and under Mono Radius.Helper cannot even initialise): Open must
+            // fail as ECommException with SevereWaitRecover, so the bus thread waits and retries
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = (ushort)((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var conn = new RadiusConnection(300, "127.0.0.1", port, "user", "password", "adapter", "bus1");
+            var ex = Assert.Throws<ECommException>(() => conn.Open());
+            Assert.Equal(ExcSeverity.SevereWaitRecover, ex.Severity);
+            Assert.Equal(ConnectionState.Closed, conn.State);
+        }
+
+        [Fact]
         public void LogLevelNamesAreTheLogIconKeysAndNLogOrdinals()
         {
             // MainForm keys its log icons by the level's name, DataServer passes (int)level to NLog
