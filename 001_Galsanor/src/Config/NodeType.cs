@@ -2,6 +2,7 @@ namespace Galsanor.Config
 {
 	public enum NodeType
 	{
-		Root, Bus, Channel, Counter, Container, Item
+		Root, Bus, Channel, Counter, Container, Item,
+		RootNode = Root, BUS = Bus, ITEM = Item
 	}
 }

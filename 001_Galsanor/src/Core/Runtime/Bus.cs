@@ -9,7 +9,6 @@ using Galsanor.Comms;
 using Galsanor.Config;
 using Galsanor.Comms.Connections;
 using Galsanor.Comms.Protocols;
-using Galsanor.WinUtils.CFGBrowser;
 using Galsanor.Core.Protocols;
 using Galsanor.WinUtils;
 
