@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Galsanor.Core;
 using Galsanor.Meters;
-using Galsanor.Loader;
 
 /// <summary>
 /// Routes toolkit callbacks to the COpcCallbacks registered for each server instance id and makes
@@ -125,6 +124,11 @@ public class CallbackSinkHDA : IHdaToolkitCallbacks
         // Runs after the lock is released and ends the process with exit code -1 whatever the
         // instances did.
         Environment.Exit(-1);
+    }
+
+    public virtual int cbPong()
+    {
+        return 0;
     }
 
     #endregion
