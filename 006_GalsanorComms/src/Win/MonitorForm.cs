@@ -10,6 +10,7 @@ using Galsanor.Utils;
 using Galsanor.Meters;
 using Galsanor.Comms.Connections;
 using Galsanor.Comms.Protocols;
+using M4 = Galsanor.Comms.Protocols.M4.Packet;
 using Galsanor.WinUtils;
 
 namespace Galsanor.Comms.Win
