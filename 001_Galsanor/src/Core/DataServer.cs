@@ -138,7 +138,7 @@ namespace Galsanor.Core
                 throw new Exception("multiple DataServer instances not allowed");
             }
             //load opc configuration
-            Version ver = Assembly.GetEntryAssembly().GetName().Version;
+            Version ver = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
             Log(CommsLogLevel.DEBUG, Facilities.Core, null, "создание экземпляра сервера", "v" + ver.ToString());
             DataServer.Instance = this;
             try
@@ -187,7 +187,7 @@ namespace Galsanor.Core
             ServerEvent logEvt = new ServerEvent(DateTime.Now, level, Facility, Entity, Message, ExtendedInfo);
             try
             {
-                LogEventInfo evt = new LogEventInfo(LogLevel.FromOrdinal((int)level), Facility.ToString(), Message);
+                LogEventInfo evt = new LogEventInfo(NLog.LogLevel.FromOrdinal((int)level), Facility.ToString(), Message);
                 evt.Properties["objName"] = Entity;
                 if (!string.IsNullOrEmpty(ExtendedInfo))
                 {
@@ -332,7 +332,7 @@ namespace Galsanor.Core
             lock (this)
             {
                 //проверка, может ли iBus быть активным в момент вызова
-                if (!Forced && bus.BusState != BusState.Stop)
+                if (!Forced && bus.BusState == BusState.Stop)
                 {
                     Instance.Log(CommsLogLevel.INFORMATION, Facilities.Bus, bus.Name,
                         "шина в состоянии 'Stop', авто-подключение невозможно", null);

@@ -21,7 +21,7 @@ namespace Galsanor.Core
 		public string description;
 
 		[DataMember]
-		public ushort dataType;
+		public short dataType;
 	}
 
 	[DataContract]

@@ -19,6 +19,20 @@ namespace Galsanor.Core.Runtime
 
 		private System.Timers.Timer updateTimer;
 		private DateTime lastCallbackTime;
+
+		/// <summary>
+		/// Таймер отсчитывает интервал обновления клиента: по нему клиент получает обратный вызов
+		/// и тогда, когда новых точек нет; после каждого обратного вызова отсчет начинается заново.
+		/// </summary>
+		public AdviseBatch(IORequest[] requests, int cltInstanceID, int cltTransactionID, TimeSpan updateInterval)
+			: base(requests, cltInstanceID, cltTransactionID)
+		{
+			this.updateInterval = updateInterval;
+			updateTimer = new System.Timers.Timer(updateInterval.TotalMilliseconds) { AutoReset = false };
+			updateTimer.Elapsed += updateTimer_Elapsed;
+			if (requests.Length > 0)
+				updateTimer.Start();
+		}
 		private void doCallback(bool calledByTimer)
 		{
 			lock (lockObject)

@@ -9,7 +9,6 @@ using Galsanor.Comms;
 using Galsanor.Config;
 using Galsanor.Comms.Connections;
 using Galsanor.Comms.Protocols;
-using Galsanor.Core.Protocols;
 using Galsanor.WinUtils;
 
 namespace Galsanor.Core.Runtime
@@ -304,8 +303,9 @@ namespace Galsanor.Core.Runtime
         internal bool DoControl(string value) {
             value = value.Trim().Trim(new [] {(char)0});
             if (value.ToLower() == "start") {
+                if (mThread != null && BusState != BusState.Stop) { return true; }
                 DataServer.Instance.RequestConnection(this, true);
-                Start();
+                if (mThread == null) { Start(); }
                 return true;
             }
             if (value.ToLower() == "stop") {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galsanor.Comms.HDA;
 
 namespace Galsanor.Core.Runtime
 {
@@ -9,13 +8,18 @@ namespace Galsanor.Core.Runtime
   {
 		#region consts
     public const int SEQUENTIAL_COMM_ERRORS_BEFORE_FAIL = 3;
+    // итоги ProcessReadArchiveRequest: запрос выполнен; архива нет
+    protected const int isGood = HRESULTS.S_OK;
+    protected const int unableToDo = HRESULTS.E_FAIL;
 		#endregion
 
 		[Flags]
     public enum TimeQuantumFlags
     {
       None = 0,
-      BusNotConnected = 1
+      Empty = None,
+      BusNotConnected = 1,
+      Custom1 = 2
     }
 		#region fields
     internal IOList daRequests = new IOList();
@@ -481,7 +485,7 @@ namespace Galsanor.Core.Runtime
             else if (req.ReadDirection == ReadDir.ToPast
               && req.Data[req.Data.Count - 1].Timestamp <= req.StopTime)
             {
-              req.Data.RemoveAt(0);
+              req.Data.RemoveAt(req.Data.Count - 1);
             }
           }
 

@@ -74,6 +74,12 @@ namespace Galsanor.Core.Runtime
     /// </summary>
     public enum DAProperties
     {
+        RE_DataType = 1,
+        RE_Value = 2,
+        RE_Quality = 3,
+        RE_Timestamp = 4,
+        RE_AccessRights = 5,
+        RE_ScanRate = 6,
         EngUnits = 100,
         Description = 101,
         ChannelKind = 5000,

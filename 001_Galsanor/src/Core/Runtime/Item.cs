@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 
 using Galsanor.Config;
-using Galsanor.Comms.Protocols.M6;
 using Galsanor.Utils;
 using Galsanor.Meters;
 using Galsanor.Comms.Protocols;
@@ -286,13 +285,13 @@ namespace Galsanor.Core.Runtime
 				case OPCHDA_AttributeID.OPCHDA_ITEMID:
 					return Name;
 
-				case OPCHDA_AttributeID.OPCHDA_ARRAY_DATA_TYPES:
+				case OPCHDA_AttributeID.OPCHDA_GALSANOR_ELEMENTS_DATATYPES:
 					return ArrayElementsTypes;
-				case OPCHDA_AttributeID.OPCHDA_ARRAY_DATA_INDICIES:
+				case OPCHDA_AttributeID.OPCHDA_GALSANOR_ELEMENTS_NAMES:
 					return ArrayElementsNames;
-				case OPCHDA_AttributeID.OPCHDA_ARRAY_ORDINAL_VALUES:
+				case OPCHDA_AttributeID.OPCHDA_GALSANOR_ELEMENTS_ORDINALS:
 					return ArrayElementsOrdinals;
-				case OPCHDA_AttributeID.OPCHDA_ARRAY_ENG_UNITS:
+				case OPCHDA_AttributeID.OPCHDA_GALSANOR_ELEMENTS_UNITS:
 					if (ArrayElementsUnits != null)
 					{
 						for (int i = 0; i < ArrayElementsUnits.Length; i++)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using Galsanor.Config;
-using Galsanor.Comms.Protocols.M6;
 
 namespace Galsanor.Core.Runtime
 {
