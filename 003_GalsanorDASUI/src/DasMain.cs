@@ -1,0 +1,59 @@
+// The program's start: loads the configuration named on the command line (or the last one used),
+// hosts the server (Loader.HostServer) and runs until the server's Shutdown.
+using System;
+using System.ServiceModel;
+using System.Threading;
+using Galsanor.Comms;
+using Galsanor.Core;
+
+namespace Galsanor.DAS
+{
+    public static class DasMain
+    {
+        /// <summary>
+        /// Сервер запускается при загрузке программы (настройка autostart); окно стартует свёрнутым
+        /// </summary>
+        public static bool autostart = Convert.ToBoolean(System.Configuration.ConfigurationManager.AppSettings["autostart"]);
+        /// <summary>
+        /// Сервер размещён в этом процессе (null - окно работает без сервера)
+        /// </summary>
+        public static ServiceHost serverLoadedFlag;
+        /// <summary>
+        /// Сигнал окну показаться
+        /// </summary>
+        public static EventWaitHandle uiLoaded = new EventWaitHandle(false, EventResetMode.ManualReset);
+
+        private const string lastConfigKey = "lastConfig";
+
+        [STAThread]
+        static void Main(string[] args)
+        {
+            var settings = Loader.OpenSettings();
+            string cfgFile = args.Length > 0 ? System.IO.Path.GetFullPath(args[0]) : settings.AppSettings.Settings[lastConfigKey]?.Value;
+            if (args.Length > 0)
+            {
+                settings.AppSettings.Settings.Remove(lastConfigKey);
+                settings.AppSettings.Settings.Add(lastConfigKey, cfgFile);
+                settings.Save(System.Configuration.ConfigurationSaveMode.Modified);
+            }
+            var shutdown = new ManualResetEvent(false);
+            using (var server = new DataServer(cfgFile, Loader.CreateLogger(), CommsLogLevel.DEBUG, () => shutdown.Set()))
+            {
+                serverLoadedFlag = Loader.HostServer(server);
+                if (autostart)
+                {
+                    server.Start("автозапуск");
+                }
+                shutdown.WaitOne();
+                try
+                {
+                    serverLoadedFlag.Close(TimeSpan.FromSeconds(5));
+                }
+                catch
+                {
+                    serverLoadedFlag.Abort();
+                }
+            }
+        }
+    }
+}
