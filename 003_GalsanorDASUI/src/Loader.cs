@@ -1,12 +1,12 @@
 // The program's settings (App.config: host, port, dataDirectory) and how it reaches the server:
-// the binding and the addresses net.tcp://host:port/name of the endpoints "control", "da", "hda".
+// the binding (DuplexTcpBinding) and the addresses net.tcp://host:port/name of the endpoints
+// "control", "da", "hda", at which HostServer hosts it.
 using System;
 using System.Configuration;
 using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
-using System.Xml;
 using Galsanor.Core;
 using NLog;
 using NLog.Config;
@@ -28,15 +28,7 @@ namespace Galsanor.DAS
         /// </summary>
         public static string configFilename = "GalsanorDAS.user.config";
 
-        public static Binding netTcpBinding = new NetTcpBinding(SecurityMode.None)
-        {
-            MaxReceivedMessageSize = int.MaxValue,
-            MaxBufferSize = int.MaxValue,
-            ReaderQuotas = XmlDictionaryReaderQuotas.Max,
-            // синхронное чтение архива ждёт приборы; клиент может долго молчать
-            SendTimeout = TimeSpan.FromMinutes(10),
-            ReceiveTimeout = TimeSpan.FromDays(1),
-        };
+        public static Binding netTcpBinding = new DuplexTcpBinding();
 
         /// <summary>
         /// Адрес конечной точки сервера; host == null - этот компьютер

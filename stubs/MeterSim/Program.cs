@@ -22,6 +22,9 @@ using Galsanor.Comms.Protocols;
 using Galsanor.Comms.Protocols.M4;
 using Galsanor.Meters;
 
+// the tests run the buses in-process
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Galsanor.Tests")]
+
 namespace MeterSim
 {
     static class Program
@@ -60,12 +63,15 @@ namespace MeterSim
         /// <summary> the reply frame; null: no reply (no such address, bad checksum) </summary>
         protected abstract byte[] Answer(byte[] request);
 
+        private TcpListener tcp;
+        private UdpClient udp;
+
         public void Listen(int port)
         {
-            var tcp = new TcpListener(IPAddress.Loopback, port);
+            tcp = new TcpListener(IPAddress.Loopback, port);
             tcp.Start();
             run(() => { while (true) { var client = tcp.AcceptTcpClient(); run(() => serveTcp(client)); } });
-            var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+            udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
             run(() =>
             {
                 while (true)
@@ -105,9 +111,21 @@ namespace MeterSim
             }
         }
 
+        /// <summary> stops listening: the listening threads end </summary>
+        public void Stop()
+        {
+            tcp.Stop();
+            udp.Close();
+        }
+
         private static void run(ThreadStart body)
         {
-            new Thread(body) { IsBackground = true }.Start();
+            new Thread(() =>
+            {
+                try { body(); }
+                catch (SocketException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
         }
     }
 

@@ -29,7 +29,8 @@ namespace Galsanor.Tests
                 conn.OnConnectRequired += (s, e) => conn.Open();
                 proto.connection = conn;
                 proto.OnEvent += events.Add;
-                var peer = Task.Run(() =>
+                // its own thread: a pool thread may come later than the protocol's 300 ms wait
+                var peer = Task.Factory.StartNew(() =>
                 {
                     using (var client = listener.AcceptTcpClient())
                     {
@@ -38,7 +39,7 @@ namespace Galsanor.Tests
                         if (answer != null) { stream.Write(answer, 0, answer.Length); }
                         stream.ReadByte();
                     }
-                });
+                }, TaskCreationOptions.LongRunning);
                 var ex = Assert.Throws<ECommException>(call);
                 conn.Close();
                 peer.Wait();

@@ -47,7 +47,7 @@ namespace Galsanor.Core
 
     [ServiceKnownType(typeof(string[]))]
     [ServiceKnownType(typeof(int[]))]
-    [ServiceContract]
+    [ServiceContract(CallbackContract = typeof(IUiCallbacks))]
     public interface IServerControl
     {
         [OperationContract]

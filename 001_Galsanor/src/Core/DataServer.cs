@@ -1915,7 +1915,7 @@ namespace Galsanor.Core
             for (int i = 0; i < batch.Count; i++)
             {
                 errors[i] = batch[i] is IOCompletedRequest ? batch[i].Result : 0;
-                if (HRESULTS.Succeeded(errors[i]))
+                if (!HRESULTS.Succeeded(errors[i]))
                 {
                     result = HRESULTS.S_FALSE;
                 }
@@ -2109,6 +2109,7 @@ namespace Galsanor.Core
                 }
                 else
                 {
+                    attributes[i] = null; // неизвестный идентификатор не сериализуется в OPCHDA_AttributeID
                     errors[i] = HRESULTS.OPC_E_INVALIDATTRID;
                     result = HRESULTS.S_FALSE;
                 }

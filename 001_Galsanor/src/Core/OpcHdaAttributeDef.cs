@@ -1,6 +1,6 @@
 /*
  * Defines two WCF data contracts: one describes an HDA attribute, the other carries its values as
- * parallel TimeStamps and Values arrays. KnownType lets int[] appear among the object values.
+ * parallel TimeStamps and Values arrays. KnownType lets int[] and string[] appear among the object values.
  */
 using System;
 using System.Runtime.Serialization;
@@ -26,6 +26,7 @@ namespace Galsanor.Core
 
 	[DataContract]
 	[KnownType(typeof(int[]))]
+	[KnownType(typeof(string[]))]
 	public class OpcHdaAttribute
 	{
 		[DataMember]
