@@ -1,5 +1,5 @@
 // The program's start: loads the configuration named on the command line (or the last one used),
-// hosts the server (Loader.HostServer) and runs until the server's Shutdown.
+// hosts the server (Loader.HostServer) and runs the configurator window until it closes or the server's Shutdown.
 using System;
 using System.ServiceModel;
 using System.Threading;
@@ -44,7 +44,9 @@ namespace Galsanor.DAS
                 {
                     server.Start("автозапуск");
                 }
-                shutdown.WaitOne();
+                // окно конфигуратора в этом процессе; выгрузка сервера (Shutdown) закрывает и его
+                ThreadPool.RegisterWaitForSingleObject(shutdown, (state, timedOut) => UI.RemoteCallGuard.NeedExit(), null, -1, true);
+                System.Windows.Forms.Application.Run(new UI.MainForm());
                 try
                 {
                     serverLoadedFlag.Close(TimeSpan.FromSeconds(5));

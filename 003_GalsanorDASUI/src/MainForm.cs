@@ -164,6 +164,10 @@ namespace Galsanor.DAS.UI {
             // toolbar at X = 210.
             System.Drawing.Point msgPos = new Point( this.toolStripTree.Location.X + this.toolStripTree.Size.Width + 10, this.toolStripTree.Location.Y );
             this.toolStripServer.Location = msgPos;
+            // Mono sizes the top tool strip panel to the menu row alone and lays the status labels out
+            // in wider fonts: the toolbars' row and the labels' texts are kept whole.
+            this.toolStripContainer1.TopToolStripPanel.MinimumSize = new Size( 0, this.toolStripTree.Bottom );
+            this.statusLabelOpc.AutoSize = this.statusLabelDA.AutoSize = this.statusLabelHDA.AutoSize = true;
 
             // The columns, in order, are timestamp, class, facility, entity, message and extinfo.
             // The ItemArrays built in cbLogEvent and ConfigMessageProcessor rely on this order.
@@ -367,7 +371,7 @@ namespace Galsanor.DAS.UI {
             // The recent-files list is kept in the file named by Loader.configFilename under
             // Loader.dataDirectory. The local and roaming user file names point at the same file,
             // and it is opened at ConfigurationUserLevel.None.
-            cfgFileMap.ExeConfigFilename = Loader.dataDirectory + "\\" + Loader.configFilename;
+            cfgFileMap.ExeConfigFilename = Path.Combine( Loader.dataDirectory, Loader.configFilename );
             cfgFileMap.LocalUserConfigFilename =
                 cfgFileMap.RoamingUserConfigFilename = cfgFileMap.ExeConfigFilename;
             Configuration config;
@@ -1339,9 +1343,10 @@ namespace Galsanor.DAS.UI {
             try {
                 if (ioTask is IOTaskReadDA) {
                     IOTaskReadDA task = ioTask as IOTaskReadDA;
+                    string[] EUs;
                     using (new RemoteCallGuard())
                         try {
-                            e.Result = srvClient.UI_ReadDA(task.tags, out task.Values, out task.Qualities, out task.Timestamps,
+                            e.Result = srvClient.UI_ReadDA(task.tags, out task.Values, out EUs, out task.Qualities, out task.Timestamps,
                                 out task.Formats, out task.errors );
                         } catch (Exception ex) {
                             ShowException( ex );
@@ -1358,14 +1363,13 @@ namespace Galsanor.DAS.UI {
                         }
                 } else if (ioTask is IOTaskReadHDA) {
                     var task = ioTask as IOTaskReadHDA;
-                    // The list of non-supported entries that UI_ReadHDA returns is not passed back
-                    // to the caller.
-                    List<string[]> nonSupported;
+                    // The units (EUs) that UI_ReadHDA returns are not passed back to the caller.
+                    string[] EUs;
                     using (new RemoteCallGuard())
                         try {
                             e.Result = srvClient.UI_ReadHDA(
                                 task.tags, task.start, task.end, task.numValues, task.includeBounds,
-                                out task.result, out nonSupported, out task.errors );
+                                out task.result, out EUs, out task.errors );
                         } catch (Exception ex) {
                             ShowException( ex );
                         }

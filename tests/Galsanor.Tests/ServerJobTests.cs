@@ -38,7 +38,7 @@ namespace Galsanor.Tests
         }
 
         /// <summary> one callback the toolkit got: its name and arguments </summary>
-        private sealed class Call
+        internal sealed class Call
         {
             public string Name;
             public int Status;
@@ -48,7 +48,7 @@ namespace Galsanor.Tests
         }
 
         [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
-        private sealed class Toolkit : IDaToolkitCallbacks, IHdaToolkitCallbacks, IUiCallbacks
+        internal sealed class Toolkit : IDaToolkitCallbacks, IHdaToolkitCallbacks, IUiCallbacks
         {
             public readonly ConcurrentDictionary<int, object> Items = new ConcurrentDictionary<int, object>();
             public readonly BlockingCollection<Call> Calls = new BlockingCollection<Call>();
@@ -106,7 +106,7 @@ namespace Galsanor.Tests
         /// ports, the sample .ocf rewritten to them, the server hosted on a free port; the toolkit connected and
         /// registered as the DA and HDA toolkits (which starts the server), with HDA client instance Instance.
         /// </summary>
-        private sealed class Program : IDisposable
+        internal sealed class Program : IDisposable
         {
             public readonly DataServer Server;
             public readonly Toolkit Toolkit = new Toolkit();

@@ -12,6 +12,9 @@ namespace Galsanor.Config
         WRITEABLE = 2,
         [Description("чтение/запись")]
         READWRITEABLE = 3,
+        Read = READABLE,
+        Write = WRITEABLE,
+        ReadWrite = READWRITEABLE,
     };
 
     public enum OpcArchiveType : int

@@ -13,6 +13,7 @@ namespace Galsanor.Core
         Bus = 1,
         Connection = 2,
         Counter = 3,
+        Configuration = 4,
         UI = 10,
     }
 
@@ -51,7 +52,7 @@ namespace Galsanor.Core
     public interface IServerControl
     {
         [OperationContract]
-        void UI_RegisterClient();
+        ServerEvent[] UI_RegisterClient();
 
         /// <summary>
         /// Конфигурационный файл который сервер отразит в памяти
@@ -65,10 +66,10 @@ namespace Galsanor.Core
         int HdaClientCount { [OperationContract] get; }
 
         [OperationContract]
-        void Start(string startReason);
+        void Start(string startReason = null);
 
         [OperationContract]
-        void Stop(string stopReason);
+        void Stop(string stopReason = null);
 
         /// <summary>
         /// Синхронное чтение меток
@@ -114,8 +115,11 @@ namespace Galsanor.Core
         [OperationContract]
         void UI_CancelIO();
 
+        [OperationContract]
+        void UI_WCF_Keepalive();
+
         [OperationContract(IsOneWay = true)]
-        void Shutdown(string reason);
+        void Shutdown(string reason = null);
 
         [OperationContract]
         ServerEvent[] UI_GetServerState(out OpcServerState currentState, out int daClientCount, out int hdaClientCount);
@@ -139,6 +143,9 @@ namespace Galsanor.Core
         OPC_STATUS_SUSPENDED = 4,
         OPC_STATUS_TEST = 5, 
         OPC_STATUS_COMM_FAULT = 6, 
+        Running = OPC_STATUS_RUNNING,
+        Disconnected = OPC_STATUS_SUSPENDED,
+        Loaded = OPC_STATUS_NOCONFIG,
     };
 
     [Flags]

@@ -204,6 +204,7 @@ namespace Galsanor.Core
                     logEvents.RemoveAt(0); //слишком много
                 }
             }
+            callUi(ui => ui.cbLogEvent(logEvt));
         }
         //
         public string CurrentConfigFile
@@ -236,19 +237,48 @@ namespace Galsanor.Core
                 ClientConnectionsChanged();
             }
         }
-        public void UI_RegisterClient()
+        public ServerEvent[] UI_RegisterClient()
         {
             lock (cltConnLock)
             {
                 Log(CommsLogLevel.INFORMATION, Facilities.Core, null, "UI подключен", null);
                 uiConnected = true;
+                uiCallbacks = OperationContext.Current.GetCallbackChannel<IUiCallbacks>();
                 OperationContext.Current.Channel.Closed += UI_ClientDisconnected;
                 ClientConnectionsChanged();
             }
+            lock (logEvents)
+            {
+                return logEvents.ToArray();
+            }
+        }
+        public void UI_WCF_Keepalive()
+        {
         }
 
+        private IUiCallbacks uiCallbacks = null;
+        /// <summary>
+        /// Вызов окна конфигуратора; канал закрытого окна больше не вызывается
+        /// </summary>
+        private void callUi(Action<IUiCallbacks> call)
+        {
+            var ui = uiCallbacks;
+            if (ui == null)
+            {
+                return;
+            }
+            try
+            {
+                call(ui);
+            }
+            catch
+            {
+                Interlocked.CompareExchange(ref uiCallbacks, null, ui);
+            }
+        }
         private void OnStateChange()
         {
+            callUi(ui => ui.cbServerStateChange(state, DaClientCount, HdaClientCount));
         }
         public OpcServerState SrvState
         {

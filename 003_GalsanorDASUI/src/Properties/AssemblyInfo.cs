@@ -1,0 +1,5 @@
+using System.Reflection;
+
+// Название программы: заголовок окна, подписи сообщений, "О программе" (Application.ProductName)
+[assembly: AssemblyTitle("Galsanor DAS")]
+[assembly: AssemblyProduct("Galsanor DAS")]
