@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using Galsanor.Core;
+using Galsanor.DAS;
 
 namespace Galsanor.OpcToolkit
 {
@@ -61,8 +62,8 @@ namespace Galsanor.OpcToolkit
                 Console.WriteLine(Usage);
                 return 2;
             }
-            ServerLink.Host = Opt("host", ServerLink.Host);
-            ServerLink.Port = Opt("port", ServerLink.Port);
+            Loader.host = Opt("host", Loader.host);
+            Loader.port = Opt("port", Loader.port);
             string[] ids = words.GetRange(1, words.Count - 1).ToArray();
             bool async = options.ContainsKey("async");
             int clients = Opt("clients", 1), timeout = Opt("timeout", 60);
