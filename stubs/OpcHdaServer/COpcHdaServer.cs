@@ -1,8 +1,8 @@
 // Stand-in for the native OPC HDA COM server object (COpcHdaServer) of the out-of-process HDA server
 // that the proxy (005) belongs to; the server and the COM runtime are a host that is not rebuilt.
-// One object stands for one server instance (the instance id the data server gave it): it receives
-// what COpcCallbacks hands it and passes it on to the client connected to that instance, as the
-// native object calls its client's data callback and shutdown sinks.
+// One object stands for one server instance: it receives what COpcCallbacks hands it and passes it
+// on to the client connected to that instance, as the native object calls its client's data
+// callback and shutdown sinks.
 using System;
 using System.Runtime.InteropServices;
 using Galsanor.Core;
@@ -25,13 +25,11 @@ public interface IOpcHdaClient
 /// </summary>
 public unsafe struct COpcHdaServer
 {
-    public int InstanceID;
     private IntPtr client;
 
-    public static COpcHdaServer* Create(int instanceID, IOpcHdaClient client)
+    public static COpcHdaServer* Create(IOpcHdaClient client)
     {
         COpcHdaServer* server = (COpcHdaServer*)Marshal.AllocHGlobal(sizeof(COpcHdaServer));
-        server->InstanceID = instanceID;
         server->client = GCHandle.ToIntPtr(GCHandle.Alloc(client));
         return server;
     }

@@ -54,7 +54,7 @@ namespace Galsanor.OpcToolkit
         public HdaInstance()
         {
             ID = Server.HDA_ClientConnect();
-            server = COpcHdaServer.Create(ID, this);
+            server = COpcHdaServer.Create(this);
             AppGlobals.cbSink.RegisterHdaInstance(ID, new COpcCallbacks(server));
             Out.Line("HDA_ClientConnect -> экземпляр {0}", ID);
         }

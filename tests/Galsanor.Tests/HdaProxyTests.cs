@@ -37,8 +37,8 @@ namespace Galsanor.Tests
         {
             var sink = new CallbackSinkHDA();
             Client first = new Client(), second = new Client();
-            COpcHdaServer* server1 = COpcHdaServer.Create(1, first);
-            COpcHdaServer* server2 = COpcHdaServer.Create(2, second);
+            COpcHdaServer* server1 = COpcHdaServer.Create(first);
+            COpcHdaServer* server2 = COpcHdaServer.Create(second);
             try
             {
                 sink.RegisterHdaInstance(1, new COpcCallbacks(server1));

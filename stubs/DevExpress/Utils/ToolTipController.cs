@@ -91,7 +91,6 @@ namespace DevExpress.Utils {
 
     /// <summary>Places on a form the settings of ToolTipController.DefaultController.</summary>
     public class DefaultToolTipController : Component {
-        public DefaultToolTipController() { }
         public DefaultToolTipController(IContainer container) { container.Add(this); }
 
         public ToolTipController DefaultController { get { return ToolTipController.DefaultController; } }

@@ -164,8 +164,6 @@ namespace DevExpress.XtraTreeList.Nodes.Operations {
     /// <summary>Work done on each node that TreeListNodesIterator visits.</summary>
     public abstract class TreeListOperation {
         public abstract void Execute(TreeListNode node);
-        /// <summary>False skips the node's children.</summary>
-        public virtual bool NeedsVisitChildren(TreeListNode node) { return true; }
     }
 
     public class TreeListNodesIterator {
@@ -180,7 +178,7 @@ namespace DevExpress.XtraTreeList.Nodes.Operations {
         static void Visit(TreeListNodes nodes, TreeListOperation operation) {
             foreach (TreeListNode node in nodes.ToArray()) {
                 operation.Execute(node);
-                if (operation.NeedsVisitChildren(node)) Visit(node.Nodes, operation);
+                Visit(node.Nodes, operation);
             }
         }
     }
