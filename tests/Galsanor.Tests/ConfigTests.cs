@@ -25,7 +25,7 @@ namespace Galsanor.Tests
     {
         public const string ReferenceCollection = "ReferenceConfig";
 
-        private static readonly string samplePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.ocf");
+        internal static readonly string samplePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.ocf");
 
         /// <summary> the configurator's "add element": a copy of the reference leaf under parent </summary>
         private static CNode add(CNode parent, string key)

@@ -78,11 +78,7 @@ namespace Galsanor.Tests
         {
             // no gateway listens (and under Mono Radius.Helper cannot even initialise): Open must
             // fail as ECommException with SevereWaitRecover, so the bus thread waits and retries
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = (ushort)((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            var conn = new RadiusConnection(300, "127.0.0.1", port, "user", "password", "adapter", "bus1");
+            var conn = new RadiusConnection(300, "127.0.0.1", ServerJobTests.freePort(), "user", "password", "adapter", "bus1");
             var ex = Assert.Throws<ECommException>(() => conn.Open());
             Assert.Equal(ExcSeverity.SevereWaitRecover, ex.Severity);
             Assert.Equal(ConnectionState.Closed, conn.State);

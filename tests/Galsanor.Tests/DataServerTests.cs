@@ -20,8 +20,6 @@ namespace Galsanor.Tests
     [Collection(ConfigTests.ReferenceCollection)]
     public class DataServerTests
     {
-        private static readonly string samplePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.ocf");
-
         private static void withServer(string ocf, Action<DataServer> test, NLog.Logger logger = null)
         {
             var srv = new DataServer(ocf, logger ?? LogManager.GetLogger("DataServer"), CommsLogLevel.DEBUG, () => { });
@@ -41,7 +39,7 @@ namespace Galsanor.Tests
         [Fact]
         public void ToolkitListsBranchesLeavesAndFlatIdsOfEachSpace()
         {
-            withServer(samplePath, srv => {
+            withServer(ConfigTests.samplePath, srv => {
                 const OPCBROWSESPACE DA = OPCBROWSESPACE.OPC_SPACE_DA, HDA = OPCBROWSESPACE.OPC_SPACE_HDA;
                 Assert.Equal(new[] { "RS", "SP" }, browse(srv, DA, OPCBROWSETYPE.OPC_BRANCH, ""));
                 // a structure is a branch of the DA space only; archives are the leaves of the HDA space
@@ -68,7 +66,7 @@ namespace Galsanor.Tests
         [Fact]
         public void ToolkitMovesUpDownAndToABranchAndGetsFullItemIds()
         {
-            withServer(samplePath, srv => {
+            withServer(ConfigTests.samplePath, srv => {
                 string branch = "";
                 Assert.Equal(0, srv.BrowseChangePosition(OPCBROWSEDIRECTION.OPC_BROWSE_DOWN, ref branch, "SP"));
                 Assert.Equal(0, srv.BrowseChangePosition(OPCBROWSEDIRECTION.OPC_BROWSE_DOWN, ref branch, "X601"));
@@ -106,7 +104,7 @@ namespace Galsanor.Tests
         [Fact]
         public void ConfigurationMessagesGoToTheNLogLoggerAsWarnings()
         {
-            var doc = System.Xml.Linq.XDocument.Load(samplePath);
+            var doc = System.Xml.Linq.XDocument.Load(ConfigTests.samplePath);
             doc.Root.Elements("node").First().Add(new System.Xml.Linq.XElement("node",
                 new System.Xml.Linq.XAttribute("key", "SPT999"), new System.Xml.Linq.XAttribute("Name", "старый")));
             var path = Path.GetTempFileName();
@@ -133,7 +131,7 @@ namespace Galsanor.Tests
         [Fact]
         public void ARunningBusGetsItsLineAndAStoppedOneNot()
         {
-            var cfg = new CConfig(samplePath, null);
+            var cfg = new CConfig(ConfigTests.samplePath, null);
             foreach (CBus bus in cfg.Leafs)
                 bus.ConnectionType = ConnectionType.Offline;
             var path = Path.GetTempFileName();

@@ -25,10 +25,9 @@ namespace Galsanor.Tests
     [Collection(ConfigTests.ReferenceCollection)]
     public class ServerJobTests
     {
-        private static readonly string samplePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.ocf");
         private static readonly TimeSpan wait = TimeSpan.FromSeconds(30);
 
-        private static ushort freePort()
+        internal static ushort freePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -121,7 +120,7 @@ namespace Galsanor.Tests
 
             public Program()
             {
-                var cfg = new CConfig(samplePath, null);
+                var cfg = new CConfig(ConfigTests.samplePath, null);
                 foreach (CBus bus in cfg.Leafs)
                 {
                     var meters = (bus.Name == "RS" ? new[] { "SPT943@1", "SPT944@2" } : new[] { "X601@1" }).Select(SimMeter.Create).ToList();
