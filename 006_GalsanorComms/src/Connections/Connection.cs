@@ -91,10 +91,6 @@ namespace Galsanor.Comms.Connections
         /// <summary> время последнего приема </summary>
         public DateTime LastRXTime { get; private set; }
 
-        /// <summary> статистика: принято и передано байтов </summary>
-        public long RxBytes { get; private set; }
-        public long TxBytes { get; private set; }
-
         protected Connection(int readTimeout, string address)
         {
             this.readTimeout = readTimeout;
@@ -131,10 +127,9 @@ namespace Galsanor.Comms.Connections
             return target.ResourceName == ResourceName;
         }
 
+        /// <summary> счетчиков у соединения нет: пакеты и ошибки считает шина </summary>
         public void ResetStatistics()
         {
-            RxBytes = 0;
-            TxBytes = 0;
         }
 
         private void setState(ConnectionState newState)
@@ -206,7 +201,6 @@ namespace Galsanor.Comms.Connections
         {
             connectIfRequired();
             InternalWrite(buf, start, count);
-            TxBytes += count;
             monData(MonitorEventType.TX, buf, start, count);
         }
 
@@ -227,7 +221,6 @@ namespace Galsanor.Comms.Connections
                 throw new ECommException(ExcSeverity.Hardwear, CommError.Timeout, "нет ответа за " + ReadTimeout + " мс");
             }
             LastRXTime = DateTime.Now;
-            RxBytes += n;
             monData(MonitorEventType.RX, buf, start, n);
             return n;
         }
