@@ -116,12 +116,12 @@ namespace Galsanor.Meters
     }
 
     /// <summary>
-    /// Архив параметра прибора семейства 6.
+    /// Архив параметра прибора семейства 6 с номером Ordinal (Address - его текст).
     /// </summary>
     public sealed class ArchiveFieldDef6 : ArchiveFieldDef
     {
-        public string Address { get; set; }
         public int Ordinal { get; set; }
+        public string Address { get { return Ordinal.ToString(); } }
         /// <summary> имя с суффиксом вида архива: "t(ч)" </summary>
         public string NameSuffixed { get { return Name + "(" + char.ToLower(ArchiveType.Acronym[0]) + ")"; } }
     }

@@ -43,7 +43,7 @@ namespace Galsanor.Meters
             Field(new ArchiveFieldDef6
             {
                 ChannelDef = pipe, ArchiveType = ArchiveType.Hour, Name = "t", Description = "температура, среднее за час",
-                ElementType = typeof(float), Ordinal = 165, Address = "165"
+                ElementType = typeof(float), Ordinal = 165
             });
             Archive(new ArchiveDef6(pipe, ArchiveType.Hour, typeof(string[]), 1080, "ЧА", "часовой архив", 65530));
         }
