@@ -194,17 +194,15 @@ namespace Galsanor.Meters
     }
 
     /// <summary>
-    /// Канал, к которому относится DataTag: описание и номер экземпляра.
+    /// Канал, к которому относится DataTag: номер экземпляра.
     /// </summary>
     public sealed class ChannelInstance
     {
-        public ChannelInstance(ChannelDef def, int no)
+        public ChannelInstance(int no)
         {
-            Def = def;
             No = no;
         }
 
-        public ChannelDef Def { get; }
         public int No { get; }
     }
 

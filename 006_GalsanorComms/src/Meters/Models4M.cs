@@ -45,7 +45,7 @@ namespace Galsanor.Meters
         /// </summary>
         protected void euTags(ChannelDef common, params TagDef4M[] tags)
         {
-            var channel = new ChannelInstance(common, 0);
+            var channel = new ChannelInstance(common.Start);
             WellKnown(ImportantTag.EU, tags.Select(t => new DataTag(channel, t.Ordinal, t.Name)).ToArray());
         }
 
