@@ -1,5 +1,6 @@
-// The program's start: loads the configuration named on the command line (or the last one used),
-// hosts the server (Loader.HostServer) and runs the configurator window until it closes or the server's Shutdown.
+// The program's start: a second start shows the running copy's window (the named event uiLoaded)
+// and exits; else it loads the configuration named on the command line (or the last one used), hosts
+// the server (Loader.HostServer) and runs the configurator window until it closes or the server's Shutdown.
 using System;
 using System.ServiceModel;
 using System.Threading;
@@ -19,15 +20,23 @@ namespace Galsanor.DAS
         /// </summary>
         public static ServiceHost serverLoadedFlag;
         /// <summary>
-        /// Сигнал окну показаться
+        /// Сигнал окну показаться (именованное событие программы: его устанавливает повторный запуск)
         /// </summary>
-        public static EventWaitHandle uiLoaded = new EventWaitHandle(false, EventResetMode.ManualReset);
+        public static EventWaitHandle uiLoaded;
 
         private const string lastConfigKey = "lastConfig";
 
         [STAThread]
         static void Main(string[] args)
         {
+            bool createdNew;
+            uiLoaded = new EventWaitHandle(false, EventResetMode.ManualReset, "GalsanorDAS.uiLoaded", out createdNew);
+            if (!createdNew)
+            {
+                // программа уже запущена: её окно покажется, второй сервер не нужен
+                uiLoaded.Set();
+                return;
+            }
             var settings = Loader.OpenSettings();
             string cfgFile = args.Length > 0 ? System.IO.Path.GetFullPath(args[0]) : settings.AppSettings.Settings[lastConfigKey]?.Value;
             if (args.Length > 0)

@@ -14,7 +14,7 @@ namespace Galsanor.OpcToolkit
 
         /// <summary>
         /// Connects and registers as the DA toolkit with one client instance, runs the job and
-        /// disconnects.
+        /// disconnects (without calling the server when it has shut down).
         /// </summary>
         public static void Run(Action job)
         {
@@ -29,7 +29,11 @@ namespace Galsanor.OpcToolkit
             {
                 try
                 {
-                    srv.DA_ServerInstancesChange(2, TOOLKIT_INSTANCE);
+                    // after the server's shutdown (cbShutdownDA) there is no one to call
+                    if (!toolkit.Shutdown.WaitOne(0))
+                    {
+                        srv.DA_ServerInstancesChange(2, TOOLKIT_INSTANCE);
+                    }
                     ((IClientChannel)srv).Abort();
                 }
                 catch (Exception ex)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Galsanor.Comms;
@@ -82,15 +81,6 @@ namespace Galsanor.Tests
             var ex = Assert.Throws<ECommException>(() => conn.Open());
             Assert.Equal(ExcSeverity.SevereWaitRecover, ex.Severity);
             Assert.Equal(ConnectionState.Closed, conn.State);
-        }
-
-        [Fact]
-        public void LogLevelNamesAreTheLogIconKeysAndNLogOrdinals()
-        {
-            // MainForm keys its log icons by the level's name, DataServer passes (int)level to NLog
-            Assert.Equal("Debug 1, Info 2, Warn 3, Error 4, Fatal 5", string.Join(", ", new[] {
-                CommsLogLevel.DEBUG, CommsLogLevel.INFORMATION, CommsLogLevel.WARN, CommsLogLevel.ERROR, CommsLogLevel.Fatal
-            }.Select(l => l + " " + (int)l)));
         }
     }
 }

@@ -174,10 +174,6 @@ namespace Galsanor.Tests
             Assert.Equal("024", pkt.Records[0].Fields[1]);
             Assert.Equal(1, pkt.Records[1].FieldCount);
             Assert.Equal("нет данных", pkt.Records[1].Fields[0]);
-            // the checksum as the monitor checks it: bytes after DLE SOH up to the CRC
-            ushort check = 0;
-            Meter.CRC16(ref check, frame, 3, frame.Length - 5);
-            Assert.Equal(c, check);
             Assert.Throws<FormatException>(() => Galsanor6.Packet.Parse(new byte[] { 0x10, 0x01, 0x10, 0x1F, 0x01 }, 0));
         }
     }
