@@ -71,18 +71,26 @@ namespace Radius
                 {
                     ServiceCertificate = 
                     {
-                        Authentication = { CertificateValidationMode = System.ServiceModel.Security.X509CertificateValidationMode.None}
+                        Authentication = { CertificateValidationMode = System.ServiceModel.Security.X509CertificateValidationMode.ChainTrust}
                     }
                 }
             };
             IUserSession proxy = secureTcpUserServiceProxyFactory.CreateChannel();
-            (proxy as IClientChannel).Open();
-            byte[] receiveByte1;
-            proxy.AuthRequest(username, clientDescription, out serverVersion, out receiveByte1);
+            try
+            {
+                (proxy as IClientChannel).Open();
+                byte[] receiveByte1;
+                proxy.AuthRequest(username, clientDescription, out serverVersion, out receiveByte1);
 
-            HMACSHA1 myHmacSHA1 = new HMACSHA1(System.Text.Encoding.ASCII.GetBytes(password));
-            byte[] receiveByte2 = myHmacSHA1.ComputeHash(receiveByte1);
-            authenticated = proxy.AuthResponse(receiveByte2);
+                HMACSHA1 myHmacSHA1 = new HMACSHA1(System.Text.Encoding.ASCII.GetBytes(password));
+                byte[] receiveByte2 = myHmacSHA1.ComputeHash(receiveByte1);
+                authenticated = proxy.AuthResponse(receiveByte2);
+            }
+            catch
+            {
+                secureTcpUserServiceProxyFactory.Abort();
+                throw;
+            }
             if (!authenticated)
             {
                 try
@@ -104,6 +112,7 @@ namespace Radius
             }
             catch (Exception ex)
             {
+                (session as IClientChannel).Abort();
             }
         }
     }
