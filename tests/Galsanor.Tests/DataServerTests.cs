@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Galsanor.Comms;
 using Galsanor.Comms.Connections;
+using Galsanor.Comms.Protocols.M4;
 using Galsanor.Config;
 using Galsanor.Core;
 using Galsanor.Core.Runtime;
@@ -158,6 +159,21 @@ namespace Galsanor.Tests
             finally {
                 File.Delete(path);
             }
+        }
+
+        /// <summary> a 4M interval cached as empty (the device's current one) takes its record when it comes </summary>
+        [Fact]
+        public void ArchiveCacheTakesTheRecordOfAnIntervalCachedAsEmpty()
+        {
+            var cache = new SyncRecordCache(OpcArchiveType.hour);
+            var h10 = new DateTime(2026, 12, 1, 10, 0, 0);
+            cache.Add(h10, new M4ArchiveRecord[0], DateTime.MinValue, h10.AddMinutes(90));
+            var rec = new M4ArchiveRecord { dt = h10.AddHours(1), intervalMark = h10.AddHours(1) };
+            cache.Add(rec.intervalMark, new[] { rec }, DateTime.MinValue, h10.AddMinutes(130));
+            DateTime start = h10, end = DateTime.MinValue;
+            M4ArchiveRecord[] records;
+            cache.Read(ref start, ref end, 0, out records);
+            Assert.Equal(new[] { rec }, records);
         }
     }
 }

@@ -71,7 +71,7 @@ namespace Galsanor.Config
 						{
 							var t = new CItem6(cCh, mbType, mbType.Index.Value, mbType.Address, mbType.Name,
 								OpcArchiveType.undefined, mbType.Description, getAccessPermissions(mbType.Kind),
-								mbType.ElementType, "", mbType.UpdateRate, "", mbType.Kind, tagDef.DescriptionEx);
+								mbType.ElementType, "", mbType.UpdateRate, "", mbType.Kind, mbType.DescriptionEx);
 							addLeafNode(ct, t);
 						}
 					}
@@ -357,7 +357,10 @@ namespace Galsanor.Config
 		{
 			get
 			{
-				if (nodeDict == null) refConfig = build_Tree2();
+				lock (rcfgLock)
+				{
+					if (nodeDict == null) refConfig = build_Tree2();
+				}
 				return nodeDict;
 				
 			}

@@ -159,7 +159,7 @@ namespace Galsanor.Core
             var testReferenceItems = ReferenceConfig.Items;
             this.ServerCreateTime = DateTime.Now;
 
-            SrvState = OpcServerState.OPC_STATUS_SUSPENDED;
+            if (state != OpcServerState.OPC_STATUS_NOCONFIG) { SrvState = OpcServerState.OPC_STATUS_SUSPENDED; }
         }
         void IDisposable.Dispose()
         {
@@ -168,6 +168,7 @@ namespace Galsanor.Core
             {
                 this.Stop(".Dispose()");
             }
+            daUpdateTimer.Dispose();
             DataServer.Instance = null;
         }
         public void Cleanup()
@@ -372,8 +373,8 @@ namespace Galsanor.Core
                 //Начинаем проверку
                 foreach (object node in this.config.Leafs)
                 {
-                    Bus other = (node as CBus).RuntimeElement as Bus;
-                    if (other != bus && other.Connection.ConflictsWith(bus.Connection))
+                    Bus other = ((CNode)node).RuntimeElement as Bus;
+                    if (other != null && other != bus && other.Connection.ConflictsWith(bus.Connection))
                     {
                         cnflct = true;
                         Instance.Log(CommsLogLevel.INFORMATION, Facilities.Bus, bus.Name,
@@ -410,7 +411,7 @@ namespace Galsanor.Core
             //runtime objects creation
             foreach (object node in this.config.Leafs)
             {
-                (((CNode)node).RuntimeElement as Bus).Start();
+                (((CNode)node).RuntimeElement as Bus)?.Start();
             }
             SrvState = OpcServerState.OPC_STATUS_RUNNING;
         }
@@ -517,7 +518,7 @@ namespace Galsanor.Core
                 {
                     if (errors[i] == 0) 
                     { 
-                        daServerItems.Remove(handles[i]);
+                        lock (configLocker) { daServerItems.Remove(handles[i]); }
                     }
                 }
                 return uiBatch.Result;
@@ -700,7 +701,7 @@ namespace Galsanor.Core
                                         if (node.NodeType == NodeType.Item && ((node as CItem).IsArchive))
                                         {
                                             string s = CurrentBranch;
-                                            if (s.Length > 0) { s += "."; }
+                                            if (!string.IsNullOrEmpty(s)) { s += "."; }
                                             s += node.Name;
                                             items.Add(s);
 
@@ -917,7 +918,7 @@ namespace Galsanor.Core
         public Item LookupDAHandle(int daHandle)
         {
             Item res = null;
-            daServerItems.TryGetValue(daHandle, out res);
+            lock (configLocker) { daServerItems.TryGetValue(daHandle, out res); }
             return res;
         }
         public int DA_ValidateItems(string[] FullItemIDs, bool addToolkitItems, out int[] handles, out int[] err)
@@ -1051,7 +1052,7 @@ namespace Galsanor.Core
                             Value[i] = "";
                         }
                         error[i] = unchecked((int)0xC0040203);
-                        res = HRESULTS.S_OK;
+                        res = HRESULTS.S_FALSE;
                     }
                 }
                 return res;
@@ -1403,11 +1404,10 @@ namespace Galsanor.Core
         {
             daUpdateTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
-        private bool daPeriodicUpdateInProgress = false;
+        private int daPeriodicUpdateInProgress = 0;
         private void daUpdateTimerProc(object state)
         {
-            if (daPeriodicUpdateInProgress) { return; }
-            daPeriodicUpdateInProgress = true;
+            if (Interlocked.Exchange(ref daPeriodicUpdateInProgress, 1) == 1) { return; }
             try
             {
                 DataServer srv = state as DataServer;
@@ -1419,7 +1419,8 @@ namespace Galsanor.Core
                 for (int i = 0; i < hnds.Length; i++)
                 {
                     Item item;
-                    if (srv.daServerItems.TryGetValue(hnds[i], out item))
+                    lock (srv.configLocker) { srv.daServerItems.TryGetValue(hnds[i], out item); }
+                    if (item != null)
                     {
                         if (item is BusControlItem)
                         {
@@ -1459,7 +1460,7 @@ namespace Galsanor.Core
             }
             finally
             {
-                daPeriodicUpdateInProgress = false;
+                daPeriodicUpdateInProgress = 0;
             }
         }
 
@@ -2069,7 +2070,7 @@ namespace Galsanor.Core
         //HDA ASYNCHRONOUS TRANSACTIONS INTERFACES
         public int CancelAsyncBatch(int batchId)
         {
-            lock (asyncBatchList)
+            lock (_asyncBatchListLock)
             {
                 IORequestBatch batch;
                 if (asyncBatchList.TryGetValue(batchId, out batch))

@@ -93,7 +93,10 @@ namespace Galsanor.DAS
                 trr = list.Values[p + 1];
             if((trl!=null && trl.IntersectsWith(newSegment))
                 || (trr != null && trr.IntersectsWith(newSegment)))
+            {
+                list.Remove(newSegment.Start);
                 throw new Exception("internal error: time segment overlap");
+            }
 
             if (trl!=null && trl.End == newSegment.Start)
             {

@@ -132,7 +132,7 @@ namespace Galsanor.Core.Runtime
             recTime = (req.Data.Count>0)? req.Data[req.Data.Count-1].Timestamp : DateTime.MinValue;
             if (req.Data.Count>0) {
                 DateTime t0 = req.Data[0].Timestamp;
-                req.OnProgress(100 * (recTime - t0).TotalSeconds / (req.StopTime - t0).TotalSeconds);
+                req.OnProgress(100 * (recTime - t0).TotalSeconds / ((req.StopTime != DateTime.MinValue ? req.StopTime : owner.CurrentDeviceTime) - t0).TotalSeconds);
             }
             if (nextData != DateTime.MinValue) {
                 if (nextData <= cont.start || (recTime != DateTime.MinValue && nextData <= recTime))
@@ -191,7 +191,7 @@ namespace Galsanor.Core.Runtime
         {
             if (ResetScheduleTime != DateTime.MinValue && ResetScheduleTime <= DateTime.Now)
             {
-                src.Clear();
+                Reset();
             }
         }
 

@@ -525,6 +525,7 @@ namespace Galsanor.Core.Runtime
         public void Start() {
             DataServer.Instance.Log(CommsLogLevel.Info, Facilities.Bus, Name, "запуск шины");
             lock (this) {
+                if (mThread != null) { return; }
                 Init();
                 busStoppedEvent.Reset();
 

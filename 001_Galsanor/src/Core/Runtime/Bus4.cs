@@ -66,7 +66,7 @@ namespace Galsanor.Core.Runtime
                 Item4M item4M = Items[i] as Item4M;
                 item4M.TimeStamp = timeStamp;
                 item4M.Value = newValues[i];
-                item4M.Quality = OPCQuality.GOOD;
+                item4M.Quality = notFilled[i] ? OPCQuality.BAD : OPCQuality.GOOD;
             }
         }
 

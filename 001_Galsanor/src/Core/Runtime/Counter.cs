@@ -593,6 +593,12 @@ namespace Galsanor.Core.Runtime
       mtrTypeChecked = false;
       lock (daRequests.LockObject)
       {
+        daRequests.ResetEnum();
+        while (daRequests.Next())
+        {
+          var r = daRequests.Current();
+          if (!r.Completed) r.OnComplete(HRESULTS.E_FAIL);
+        }
         daRequests.Clear();
       }
       lock (daUpdateRequestsLock)

@@ -566,10 +566,10 @@ namespace Galsanor.Core.Runtime
 				}
 				else
 				{
+					req.OnProgress(PCT_HEADERS * pct / 100D);
 					//ожидаем данные
 					return -1073479163;
 				}
-				req.OnProgress(PCT_HEADERS * pct / 100D);
 			}
 
 			UpdateData(state.tmp_indexes);

@@ -124,6 +124,15 @@ namespace Galsanor.Core.Runtime
 				M4ArchiveRecord currentRecord = (i < records.Length) ? records[i] : null;
 				if (currentRecord != null && currentRecord.intervalMark == intvMark)
 				{
+					// the interval was cached as empty space (the current one, say): the space gives way to its record
+					int pos = CacheBinarySearch(intvMark);
+					if (pos != -1 && cache.Values[pos] is DateTime && (DateTime)cache.Values[pos] >= intvMark)
+					{
+						DateTime spaceStart = cache.Keys[pos], spaceEnd = (DateTime)cache.Values[pos];
+						cache.RemoveAt(pos);
+						if (spaceStart < intvMark) cache.Add(spaceStart, Archive4M.AddInterval(intvMark, archiveType, -1));
+						if (spaceEnd > intvMark) cache.Add(Archive4M.AddInterval(intvMark, archiveType, 1), spaceEnd);
+					}
 					if (!this.cache.ContainsKey(intvMark))
 						this.cache.Add(currentRecord.intervalMark, currentRecord);
 					i++;
