@@ -72,9 +72,10 @@ public class CallbackSinkHDA : IHdaToolkitCallbacks
     [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool cbReadComplete(int ServerInstanceID, int transactionID, int status, HistoricalSeries[] itemValues, int[] errors)
     {
-        // The lookup runs outside sinkLock, so registration changes can race with it; an id that
-        // was never registered or was already removed throws KeyNotFoundException.
-        COpcCallbacks Callbacks = mServerCallbacks[ServerInstanceID];
+        // The lookup runs under sinkLock, as registration changes do; an id that was never
+        // registered or was already removed throws KeyNotFoundException.
+        COpcCallbacks Callbacks;
+        lock (sinkLock) { Callbacks = mServerCallbacks[ServerInstanceID]; }
         CheckCoInit(Callbacks);
         return Callbacks.OnReadComplete(transactionID, status, itemValues, errors);
     }
@@ -82,7 +83,8 @@ public class CallbackSinkHDA : IHdaToolkitCallbacks
     [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool cbReadAttributeComplete(int ServerInstanceID, int transactionID, int status, int hndClient, OpcHdaAttribute[] AttributeValues, int[] errors)
     {
-        COpcCallbacks Callbacks = mServerCallbacks[ServerInstanceID];
+        COpcCallbacks Callbacks;
+        lock (sinkLock) { Callbacks = mServerCallbacks[ServerInstanceID]; }
         CheckCoInit(Callbacks);
         return Callbacks.OnReadAttributeComplete(transactionID, status, hndClient, AttributeValues, errors);
     }
@@ -90,7 +92,8 @@ public class CallbackSinkHDA : IHdaToolkitCallbacks
     [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool cbDataChange(int ServerInstanceID, int transactionID, int status, HistoricalSeries[] itemValues, int[] errors)
     {
-        COpcCallbacks Callbacks = mServerCallbacks[ServerInstanceID];
+        COpcCallbacks Callbacks;
+        lock (sinkLock) { Callbacks = mServerCallbacks[ServerInstanceID]; }
         CheckCoInit(Callbacks);
         return Callbacks.OnDataChange(transactionID, status, itemValues, errors);
     }

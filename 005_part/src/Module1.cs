@@ -706,14 +706,20 @@ internal static void OnServerChannelFault(object sender, System.EventArgs e)
 }
 /// <summary>
 /// Timer callback that sends a keepalive only when a proxy exists and its channel is Opened, so a
-/// faulted or closing channel is skipped rather than raising an exception. The proxy must also
-/// implement IClientChannel for the cast to succeed.
+/// faulted or closing channel is skipped rather than raising an exception; a call that fails in
+/// flight (the server gone, a timeout) is dropped the same way. The proxy must also implement
+/// IClientChannel for the cast to succeed.
 /// </summary>
 internal static void wcfKeepaliveTimerProc(object state)
 {
     if (AppGlobals.HdaServer != null && ((System.ServiceModel.IClientChannel)AppGlobals.HdaServer).State == System.ServiceModel.CommunicationState.Opened)
     {
-        AppGlobals.HdaServer.HDA_WCF_Keepalive();
+        try
+        {
+            AppGlobals.HdaServer.HDA_WCF_Keepalive();
+        }
+        catch (System.ServiceModel.CommunicationException) { }
+        catch (System.TimeoutException) { }
     }
     return;
 }
