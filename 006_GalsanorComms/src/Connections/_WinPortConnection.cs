@@ -145,8 +145,8 @@ namespace Galsanor.Comms.Connections
         {
             // Two connections conflict only when they use the same port name; a different name
             // means they can run side by side.
-            var cTarget = Target as SerialPortConnection;
-            if (cTarget.port.PortName != port.PortName)
+            var cTarget = Target as _WinPortConnection;
+            if (cTarget?.port.PortName != port.PortName)
                 return false; // Все в порядке
             return true;
         }

@@ -222,7 +222,7 @@ namespace Galsanor.Comms.Win
 
             eventsTable.EndLoadData();
 
-            if (scrollToolStripButton.Checked) {
+            if (scrollToolStripButton.Checked && dgv.RowCount > 0) {
                 dgv.FirstDisplayedScrollingRowIndex = dgv.RowCount - 1;
             }
         }

@@ -71,7 +71,7 @@ namespace Galsanor.Comms.Win
         {
             // Share mode 0 asks for exclusive access, so a port already held by another handle
             // fails to open.
-            hPort = CreateFile(@"\\.\" + PortName, fcCreateFile.GENERIC_READ | fcCreateFile.GENERIC_WRITE, 0, IntPtr.Zero, fcCreateFile.OPEN_EXISTING, fcCreateFile.FILE_FLAG_OVERLAPPED, IntPtr.Zero);
+            hPort = CreateFile(@"\\.\" + PortName, fcCreateFile.GENERIC_READ | fcCreateFile.GENERIC_WRITE, 0, IntPtr.Zero, fcCreateFile.OPEN_EXISTING, 0, IntPtr.Zero);
             if (hPort.IsInvalid)
             {
                 // Throws an IOException carrying the system message for the last Win32 error.
