@@ -1400,7 +1400,7 @@ namespace Galsanor.DAS.UI {
             var dlg = new WriteValueForm( n.NamePath );            
             object vObj = tln.GetValue( "value" );
             dlg.Value = (vObj != null ? vObj.ToString() : "");
-            if (dlg.ShowDialog() != DialogResult.OK) return;
+            if (dlg.ShowDialog() != DialogResult.OK) { dlg.Dispose(); return; }
             string writeText = dlg.Value;
             dlg.Dispose();
             
@@ -1597,6 +1597,7 @@ namespace Galsanor.DAS.UI {
             Config.CNode srcItem = parentNode.Tag as Config.CNode;
 
             cfgView.BeginUnboundLoad();
+            cfgView.BeginUpdate();
             try {
                 Config.CNode clone = selectedItem.CreateCopy(srcItem);
                 if (clone != null) {
