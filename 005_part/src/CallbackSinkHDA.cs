@@ -35,6 +35,15 @@ public class CallbackSinkHDA : IHdaToolkitCallbacks
         }
     }
 
+    /// <summary>
+    /// The lookup runs under sinkLock, as registration changes do; an id that was never
+    /// registered or was already removed throws KeyNotFoundException.
+    /// </summary>
+    private COpcCallbacks callbacksOf(int InstanceID)
+    {
+        lock (sinkLock) { return mServerCallbacks[InstanceID]; }
+    }
+
     public CallbackSinkHDA() 
     {
         coInitThreads = new Dictionary<int, int>();
@@ -72,10 +81,7 @@ public class CallbackSinkHDA : IHdaToolkitCallbacks
     [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool cbReadComplete(int ServerInstanceID, int transactionID, int status, HistoricalSeries[] itemValues, int[] errors)
     {
-        // The lookup runs under sinkLock, as registration changes do; an id that was never
-        // registered or was already removed throws KeyNotFoundException.
-        COpcCallbacks Callbacks;
-        lock (sinkLock) { Callbacks = mServerCallbacks[ServerInstanceID]; }
+        COpcCallbacks Callbacks = callbacksOf(ServerInstanceID);
         CheckCoInit(Callbacks);
         return Callbacks.OnReadComplete(transactionID, status, itemValues, errors);
     }
@@ -83,8 +89,7 @@ public class CallbackSinkHDA : IHdaToolkitCallbacks
     [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool cbReadAttributeComplete(int ServerInstanceID, int transactionID, int status, int hndClient, OpcHdaAttribute[] AttributeValues, int[] errors)
     {
-        COpcCallbacks Callbacks;
-        lock (sinkLock) { Callbacks = mServerCallbacks[ServerInstanceID]; }
+        COpcCallbacks Callbacks = callbacksOf(ServerInstanceID);
         CheckCoInit(Callbacks);
         return Callbacks.OnReadAttributeComplete(transactionID, status, hndClient, AttributeValues, errors);
     }
@@ -92,8 +97,7 @@ public class CallbackSinkHDA : IHdaToolkitCallbacks
     [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool cbDataChange(int ServerInstanceID, int transactionID, int status, HistoricalSeries[] itemValues, int[] errors)
     {
-        COpcCallbacks Callbacks;
-        lock (sinkLock) { Callbacks = mServerCallbacks[ServerInstanceID]; }
+        COpcCallbacks Callbacks = callbacksOf(ServerInstanceID);
         CheckCoInit(Callbacks);
         return Callbacks.OnDataChange(transactionID, status, itemValues, errors);
     }

@@ -1418,8 +1418,7 @@ namespace Galsanor.Core
                 Dictionary<Counter, List<Item>> cntList = new Dictionary<Counter, List<Item>>();
                 for (int i = 0; i < hnds.Length; i++)
                 {
-                    Item item;
-                    lock (srv.configLocker) { srv.daServerItems.TryGetValue(hnds[i], out item); }
+                    Item item = srv.LookupDAHandle(hnds[i]);
                     if (item != null)
                     {
                         if (item is BusControlItem)
