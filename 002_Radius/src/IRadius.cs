@@ -79,12 +79,12 @@ namespace Radius
             try
             {
                 (proxy as IClientChannel).Open();
-                byte[] receiveByte1;
-                proxy.AuthRequest(username, clientDescription, out serverVersion, out receiveByte1);
+                byte[] challenge;
+                proxy.AuthRequest(username, clientDescription, out serverVersion, out challenge);
 
                 HMACSHA1 myHmacSHA1 = new HMACSHA1(System.Text.Encoding.ASCII.GetBytes(password));
-                byte[] receiveByte2 = myHmacSHA1.ComputeHash(receiveByte1);
-                authenticated = proxy.AuthResponse(receiveByte2);
+                byte[] response = myHmacSHA1.ComputeHash(challenge);
+                authenticated = proxy.AuthResponse(response);
             }
             catch
             {
@@ -97,7 +97,7 @@ namespace Radius
                 {
                     (proxy as IClientChannel).Close();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
                 return null;
@@ -110,7 +110,7 @@ namespace Radius
             {
                 (session as IClientChannel).Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 (session as IClientChannel).Abort();
             }
@@ -172,7 +172,7 @@ namespace Radius
 
     public enum ResultCode
     {
-        OK = (int)0,
+        OK = 0,
         FAIL = unchecked((int)0x80004005L),
         EXCEPTION = unchecked((int)0x80040000L),
         SERVER_HANDLE_INVALID = unchecked((int)0x80040010L),
