@@ -1594,17 +1594,17 @@ namespace Galsanor.DAS.UI {
             if (selectedItem == null) return;
 
             TreeListNode parentNode = cfgView.Selection[0].ParentNode;
-            Config.CNode srcItem = parentNode.Tag as Config.CNode;
+            Config.CNode parentItem = parentNode.Tag as Config.CNode;
 
             cfgView.BeginUnboundLoad();
             cfgView.BeginUpdate();
             try {
-                Config.CNode clone = selectedItem.CreateCopy(srcItem);
+                Config.CNode clone = selectedItem.CreateCopy(parentItem);
                 if (clone != null) {
                     clone.ConstrainNameUniqueness();
-                    srcItem.Leafs.Add(clone);   //clone will treated in lower-level subtree copy
-                    var parentItems = new List<Config.CNode>();
-                    CopyBranch(selectedItem, BoxState.Checked, clone, 0, parentItems);
+                    parentItem.Leafs.Add(clone);   //clone will treated in lower-level subtree copy
+                    var newItems = new List<Config.CNode>();
+                    CopyBranch(selectedItem, BoxState.Checked, clone, 0, newItems);
 
                     TreeListNode lstNd = cfgView.AppendNode((object)null, parentNode, clone);
                     ShowInTree(clone, lstNd, clone.Leafs.Count > 0, false, treeImageList);
