@@ -998,7 +998,7 @@ namespace Galsanor.DAS.UI {
             splitContainer_Tree_Properties.SetPanelCollapsed( serverRunning );
 
             // server's state m/y read values
-            bool daReadEnabled = false, hdaReadEnabled = false, anyWrite = false;
+            bool daReadEnabled = false, hdaReadEnabled = false, branchSelected = false;
             if( serverRunning && cfgView.Selection.Count > 0 ) {
                 // A non-item node is enough to enable Read, because actionRead_Execute reads all
                 // its descendants, so the loop stops at the first one.
@@ -1010,13 +1010,13 @@ namespace Galsanor.DAS.UI {
                             else
                                 daReadEnabled = true;
                         } else {
-                            anyWrite = true;
+                            branchSelected = true;
                             break;
                         }
                     }
                 }
             }
-            actionRead.Enabled = daReadEnabled | hdaReadEnabled | anyWrite;
+            actionRead.Enabled = daReadEnabled | hdaReadEnabled | branchSelected;
             // The cast in the last clause is reached only after daReadEnabled and Count == 1 have
             // held, which means the single selected node is a non-archive CItem.
             actionWrite.Enabled = daReadEnabled
@@ -1719,9 +1719,9 @@ namespace Galsanor.DAS.UI {
         private void serverToolStripMenuItem_DropDownOpening(object sender, EventArgs e) {
             // The check runs each time the Server menu opens, so the monitor item appears only
             // while Ctrl and Shift are held at that moment.
-            bool isCtrlShiftAndDebugPressed = (ModifierKeys.HasFlag( Keys.Shift ) && ModifierKeys.HasFlag( Keys.Control )) || System.Diagnostics.Debugger.IsAttached;    // Ctrl + Shift, or debugger attached
-            monToolStripSeparator.Visible = isCtrlShiftAndDebugPressed;
-            monToolStripMenuItem.Visible = isCtrlShiftAndDebugPressed;
+            bool showMonitor = (ModifierKeys.HasFlag( Keys.Shift ) && ModifierKeys.HasFlag( Keys.Control )) || System.Diagnostics.Debugger.IsAttached;    // Ctrl + Shift, or debugger attached
+            monToolStripSeparator.Visible = showMonitor;
+            monToolStripMenuItem.Visible = showMonitor;
         }
 
         private void monToolStripMenuItem_Click(object sender, EventArgs e) {
