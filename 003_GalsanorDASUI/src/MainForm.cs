@@ -305,8 +305,6 @@ namespace Galsanor.DAS.UI {
 
         #region ‘ункции
      
-        private delegate void UpdateControlsDelegate();
-
         /// <summary>
         /// cbServerStateChange uses this signature to re-post itself onto the UI thread.
         /// </summary>
