@@ -1098,7 +1098,7 @@ namespace Galsanor.DAS.UI {
         /// GetClipboardContent returns null when no cells are selected, and in that case the
         /// clipboard is left as it is.
         /// </summary>
-        private void copyToolStripMenuItem_Click(object sender, EventArgs e) {
+        private void copyLogToolStripMenuItem_Click(object sender, EventArgs e) {
             DataObject dobj = logGridView.GetClipboardContent();
             if (dobj != null) {
                 Clipboard.SetDataObject(dobj);
@@ -2841,7 +2841,7 @@ namespace Galsanor.DAS.UI {
             this.copyLogToolStripMenuItem.Name = "copyLogToolStripMenuItem";
             this.copyLogToolStripMenuItem.Size = new System.Drawing.Size(139, 22);
             this.copyLogToolStripMenuItem.Text = "Копировать";
-            this.copyLogToolStripMenuItem.Click += new System.EventHandler(this.copyToolStripMenuItem_Click);
+            this.copyLogToolStripMenuItem.Click += new System.EventHandler(this.copyLogToolStripMenuItem_Click);
             // 
             // splitContainer_Tree_Properties
             // 
