@@ -511,7 +511,7 @@ namespace Galsanor.DAS.UI {
         /// <param name="dst"></param>
         /// <param name="level"></param>
         private void CopyBranch( Config.CNode src, BoxState parentState, Config.CNode dst, int level, List<Config.CNode> newItems ) {
-            BoxState itemState = (BoxState)(src.Tag == null ? (int)parentState : (src.Tag as TreeListNode).StateImageIndex );
+            BoxState itemState = src.Tag == null ? parentState : (BoxState)(src.Tag as TreeListNode).StateImageIndex;
             if (itemState != BoxState.Unchecked) {
                 if (level > 0) {
                     Config.CNode itemCopy = src.CreateCopy(dst);
@@ -1083,7 +1083,7 @@ namespace Galsanor.DAS.UI {
         private void toolTipController_GetActiveObjectInfo(
             object sender, ToolTipControllerGetActiveObjectInfoEventArgs e) {
             if (e.SelectedControl is TreeList) {
-                TreeListHitInfo info = (e.SelectedControl as TreeList).CalcHitInfo( new Point( e.ControlMousePosition.X, e.ControlMousePosition.Y ));
+                TreeListHitInfo info = (e.SelectedControl as TreeList).CalcHitInfo( e.ControlMousePosition );
                 if( info.Node != null && info.Column != null && info.Column.AbsoluteIndex == 0 
                      && info.Node.Tag != null && info.Node.Tag is Config.CNode ) {
                     Config.CNode node = info.Node.Tag as Config.CNode;
@@ -1152,7 +1152,7 @@ namespace Galsanor.DAS.UI {
             foreach (TreeListNode tln in cfgView.Selection) {
                 rootNodes.Add(tln);
                 if (tln.Tag is Config.CItem && (tln.Tag as Config.CItem).IsArchive)
-                    hdaList.Add(((Config.CItem)tln.Tag as Config.CItem).NamePath, tln);
+                    hdaList.Add((tln.Tag as Config.CItem).NamePath, tln);
                 
             }
             // collect tags from selected nodes
@@ -1280,7 +1280,7 @@ namespace Galsanor.DAS.UI {
                             // open end shows "-->". An HDA read with both ends open and 10 values
                             // shows "<-- [10] -->".
                             string intervalStr = string.Format("{0} {1} {2}",
-                                                ((ioTask as IOTaskReadHDA).start != DateTime.MinValue ? hdaRead.start.ToString() : "<--"),
+                                                (hdaRead.start != DateTime.MinValue ? hdaRead.start.ToString() : "<--"),
                                                 hdaRead.numValues > 0 ? "[" + hdaRead.numValues.ToString() + "]" : "..",
                                                 (hdaRead.end != DateTime.MinValue ? hdaRead.end.ToString() : "-->"));
                             lstNode.SetValue("timestamp", intervalStr);
@@ -1516,7 +1516,7 @@ namespace Galsanor.DAS.UI {
         private void cfgView_MouseDown(object sender, MouseEventArgs e) {
             if (e.Button != MouseButtons.Left) return;
             if (hoveredButtonsNode != null ) {
-                var hitInfo = cfgView.CalcHitInfo(new Point( e.X, e.Y ) );
+                var hitInfo = cfgView.CalcHitInfo(e.Location);
                 hoveredButtonMouseDown = true;
                 if (hitInfo.Node != null) {
                     cfgView.SetFocusedNode(hitInfo.Node);
@@ -1700,7 +1700,7 @@ namespace Galsanor.DAS.UI {
         /// </summary>
         private void cfgView_MouseClick(object sender, MouseEventArgs e) {
             if (e.Button == MouseButtons.Right) {
-                Point pos = new Point(e.X, e.Y);
+                Point pos = e.Location;
                 TreeListHitInfo hitInfo = cfgView.CalcHitInfo(pos);
                 if (hitInfo.Node != null) {
                     
