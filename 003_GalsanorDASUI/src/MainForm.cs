@@ -162,8 +162,7 @@ namespace Galsanor.DAS.UI {
             // Places the server toolbar on the same row as the tree toolbar, 10 pixels to its
             // right. For example, a tree toolbar at X = 3 that is 197 px wide puts the server
             // toolbar at X = 210.
-            System.Drawing.Point msgPos = new Point( this.toolStripTree.Location.X + this.toolStripTree.Size.Width + 10, this.toolStripTree.Location.Y );
-            this.toolStripServer.Location = msgPos;
+            this.toolStripServer.Location = new Point( this.toolStripTree.Location.X + this.toolStripTree.Size.Width + 10, this.toolStripTree.Location.Y );
             // Mono sizes the top tool strip panel to the menu row alone and lays the status labels out
             // in wider fonts: the toolbars' row and the labels' texts are kept whole.
             this.toolStripContainer1.TopToolStripPanel.MinimumSize = new Size( 0, this.toolStripTree.Bottom );
@@ -364,16 +363,14 @@ namespace Galsanor.DAS.UI {
             }
 
             // точка сохранени€ списка недавних файлов конфигурации
-            ExeConfigurationFileMap cfgFileMap;
-            cfgFileMap = new ExeConfigurationFileMap();
+            ExeConfigurationFileMap cfgFileMap = new ExeConfigurationFileMap();
             // The recent-files list is kept in the file named by Loader.configFilename under
             // Loader.dataDirectory. The local and roaming user file names point at the same file,
             // and it is opened at ConfigurationUserLevel.None.
             cfgFileMap.ExeConfigFilename = Path.Combine( Loader.dataDirectory, Loader.configFilename );
             cfgFileMap.LocalUserConfigFilename =
                 cfgFileMap.RoamingUserConfigFilename = cfgFileMap.ExeConfigFilename;
-            Configuration config;
-            config = ConfigurationManager.OpenMappedExeConfiguration( cfgFileMap, ConfigurationUserLevel.None );
+            Configuration config = ConfigurationManager.OpenMappedExeConfiguration( cfgFileMap, ConfigurationUserLevel.None );
             mruStripMenu = new MruStripMenu(this.mruListMenuItem, new MruStripMenu.ClickedHandler(this.OnMruItemClick), config);
 
             // initial server state
@@ -492,8 +489,7 @@ namespace Galsanor.DAS.UI {
         /// </summary>
         private void UpdateClientCount(int daCount, int hdaCount) {
             if (this.InvokeRequired) {
-                updateClientCountDelegate del = new updateClientCountDelegate(this.UpdateClientCount);
-                this.BeginInvoke(del, new object[] { daCount, hdaCount } );
+                this.BeginInvoke(new updateClientCountDelegate(this.UpdateClientCount), new object[] { daCount, hdaCount } );
                 return;
             }
             statusLabelDA.Text = "DA клиентов: " + daCount.ToString();
