@@ -18,7 +18,7 @@ namespace Galsanor.DAS
         /// <summary>
         /// Сервер размещён в этом процессе (null - окно работает без сервера)
         /// </summary>
-        public static ServiceHost serverLoadedFlag;
+        public static ServiceHost serverHost;
         /// <summary>
         /// Сигнал окну показаться (именованное событие программы: его устанавливает повторный запуск)
         /// </summary>
@@ -48,7 +48,7 @@ namespace Galsanor.DAS
             var shutdown = new ManualResetEvent(false);
             using (var server = new DataServer(cfgFile, Loader.CreateLogger(), CommsLogLevel.DEBUG, () => shutdown.Set()))
             {
-                serverLoadedFlag = Loader.HostServer(server);
+                serverHost = Loader.HostServer(server);
                 if (autostart)
                 {
                     server.Start("автозапуск");
@@ -58,11 +58,11 @@ namespace Galsanor.DAS
                 System.Windows.Forms.Application.Run(new UI.MainForm());
                 try
                 {
-                    serverLoadedFlag.Close(TimeSpan.FromSeconds(5));
+                    serverHost.Close(TimeSpan.FromSeconds(5));
                 }
                 catch
                 {
-                    serverLoadedFlag.Abort();
+                    serverHost.Abort();
                 }
             }
         }

@@ -397,7 +397,7 @@ namespace Galsanor.DAS.UI {
                 notifyIcon.ShowBalloonTip( 1000 );
             }
 
-            actionFileExitUI.Enabled = actionFileExitUI.Visible = DasMain.serverLoadedFlag == null;     // выход из GUI только при запуске GUI без сервера
+            actionFileExitUI.Enabled = actionFileExitUI.Visible = DasMain.serverHost == null;     // выход из GUI только при запуске GUI без сервера
             // The restore timer polls every 300 ms, and only when a uiLoaded event exists; see
             // timerRestoreWatch_Tick.
             timerRestoreForm.Enabled = DasMain.uiLoaded != null;
