@@ -54,7 +54,7 @@ namespace Galsanor.DAS
                     server.Start("автозапуск");
                 }
                 // окно конфигуратора в этом процессе; выгрузка сервера (Shutdown) закрывает и его
-                ThreadPool.RegisterWaitForSingleObject(shutdown, (state, timedOut) => UI.RemoteCallGuard.NeedExit(), null, -1, true);
+                ThreadPool.RegisterWaitForSingleObject(shutdown, (state, timedOut) => UI.RemoteCallGuard.NeedExit(), null, Timeout.Infinite, true);
                 System.Windows.Forms.Application.Run(new UI.MainForm());
                 try
                 {
