@@ -597,14 +597,14 @@ internal static void* ReleaseVsBlock(BlockStore.CVsBlock* block, uint flags)
     {
         if ((flags & 4) == 0)
         {
-            OpcFree((void*)block);
+            OpcFree(block);
         }
         else
         {
-            delete((void*)block, 8);
+            delete(block, 8);
         }
     }
-    return (void*)block;
+    return block;
 }
 /// <summary>
 /// Deletes the entry referenced at offset 4, passing flags 3 to DeleteOpcEntry, and then frees the
@@ -621,14 +621,14 @@ internal static void* ReleaseOpcBlock(BlockPool.COpcBlock* block, uint flags)
     {
         if ((flags & 4) == 0)
         {
-            OpcFree((void*)block);
+            OpcFree(block);
         }
         else
         {
-            delete((void*)block, 8);
+            delete(block, 8);
         }
     }
-    return (void*)block;
+    return block;
 }
 /// <summary>
 /// Releases the native section. Afterwards the owner and depth fields at offsets 24 and 28 are
@@ -878,7 +878,7 @@ internal static uint ReleaseCallback(COpcHdaServer.COpcHdaCallback* callback)
             DestroyHdaServer(server);
             OpcFree(server);
         }
-        delete((void*)callback, 12);
+        delete(callback, 12);
     }
     return count;
 }
@@ -924,8 +924,8 @@ internal static int ReadModifiedItemValues(COpcHdaServer* server, tagOPCHDA_TIME
     {
         return -2147024809;
     }
-    *((void**)ppItemValues) = null;
-    *((void**)ppErrors) = null;
+    *ppItemValues = null;
+    *ppErrors = null;
     return -2147467263;
 }
 /// <summary>
@@ -973,14 +973,14 @@ internal static void* ReleaseVsBlockChain(VsBlockStore.CVsBlock* block, uint fla
     {
         if ((flags & 4) == 0)
         {
-            OpcFree((void*)block);
+            OpcFree(block);
         }
         else
         {
-            delete((void*)block, 8);
+            delete(block, 8);
         }
     }
-    return (void*)block;
+    return block;
 }
 /// <summary>
 /// Thin wrapper over OpcToInt64. OpcHdaFILETIMEFromInt64 performs the reverse conversion through
@@ -1104,7 +1104,7 @@ internal static void FreeClassTable(COpcComModule* module, TOpcClassTableEntry* 
             name = *((void**)(((byte*)entry) + 0x4));
         } while (name != null);
     }
-    OpcFree((void*)ppClassesFromFile);
+    OpcFree(ppClassesFromFile);
     return;
 }
 /// <summary>
@@ -1150,14 +1150,14 @@ internal static void* ReleaseComBlock(ComBlockStore.CVsBlock* block, uint flags)
     {
         if ((flags & 4) == 0)
         {
-            OpcFree((void*)block);
+            OpcFree(block);
         }
         else
         {
-            delete((void*)block, 8);
+            delete(block, 8);
         }
     }
-    return (void*)block;
+    return block;
 }
 internal static void FreeServiceBuffer(void* p)
 {
@@ -1186,7 +1186,7 @@ internal static int GetCommonLcid(COpcCommon* common, uint* pdwLcid)
 /// </summary>
 internal static bool FormatSystemMessage(ushort langID, uint dwCode, char* szModuleName, char* tsBuffer, uint dwLength)
 {
-    void* module = (void*)GetModuleHandleW(szModuleName);
+    void* module = GetModuleHandleW(szModuleName);
     // The size given is dwLength-1, so with a 256-character buffer at most 255 characters are
     // requested. Without inserts, the text cannot grow past the caller's buffer.
     var length = FormatMessageW(2560, module, dwCode, langID, tsBuffer, dwLength - 1, null);
