@@ -1286,7 +1286,7 @@ internal static int ResetEnumString(COpcEnumString* enumerator)
 /// </summary>
 internal static COpcSecurity* InitSecurity(COpcSecurity* security)
 {
-    *((int*)(((byte*)security) + 0x0)) = 0;
+    *((int*)security) = 0;
     *((int*)(((byte*)security) + 0x4)) = 0;
     *((int*)(((byte*)security) + 0x8)) = 0;
     *((int*)(((byte*)security) + 0xc)) = 0;
@@ -1300,7 +1300,7 @@ internal static COpcSecurity* InitSecurity(COpcSecurity* security)
 /// </summary>
 internal static void DisposeSecurity(COpcSecurity* security)
 {
-    var descriptor = *((void**)(((byte*)security) + 0x0));
+    var descriptor = *((void**)security);
     if (descriptor != null)
     {
         delete(descriptor, 0);
@@ -1337,7 +1337,7 @@ internal static int SetOwnerSid(COpcSecurity* security, void* pOwnerSid, int bDe
 {
     // Clearing the owner before freeing the old copy is what stops the descriptor from referencing
     // freed memory.
-    if (SetSecurityDescriptorOwner(*((void**)(((byte*)security) + 0x0)), null, bDefaulted) == 0)
+    if (SetSecurityDescriptorOwner(*((void**)security), null, bDefaulted) == 0)
     {
         uint error = GetLastError();
         uint result;
@@ -1390,7 +1390,7 @@ internal static int SetOwnerSid(COpcSecurity* security, void* pOwnerSid, int bDe
         *((void**)(((byte*)security) + 0x4)) = null;
         return (int)result;
     }
-    if (SetSecurityDescriptorOwner(*((void**)(((byte*)security) + 0x0)), *((void**)(((byte*)security) + 0x4)), bDefaulted) == 0)
+    if (SetSecurityDescriptorOwner(*((void**)security), *((void**)(((byte*)security) + 0x4)), bDefaulted) == 0)
     {
         uint error = GetLastError();
         uint result;
@@ -1419,7 +1419,7 @@ internal static int SetGroupSid(COpcSecurity* security, void* pGroupSid, int bDe
 {
     // Detaching the group first keeps the descriptor from ever referencing the copy about to be
     // freed.
-    if (SetSecurityDescriptorGroup(*((void**)(((byte*)security) + 0x0)), null, bDefaulted) == 0)
+    if (SetSecurityDescriptorGroup(*((void**)security), null, bDefaulted) == 0)
     {
         uint error = GetLastError();
         uint result;
@@ -1467,7 +1467,7 @@ internal static int SetGroupSid(COpcSecurity* security, void* pGroupSid, int bDe
         *((void**)(((byte*)security) + 0x8)) = null;
         return (int)result;
     }
-    if (SetSecurityDescriptorGroup(*((void**)(((byte*)security) + 0x0)), *((void**)(((byte*)security) + 0x8)), bDefaulted) == 0)
+    if (SetSecurityDescriptorGroup(*((void**)security), *((void**)(((byte*)security) + 0x8)), bDefaulted) == 0)
     {
         uint error = GetLastError();
         uint result;
@@ -1491,7 +1491,7 @@ internal static int SetGroupSid(COpcSecurity* security, void* pGroupSid, int bDe
 /// </summary>
 internal static COpcString* InitOpcString(COpcString* str)
 {
-    *((int*)(((byte*)str) + 0x0)) = 0;
+    *((int*)str) = 0;
     return str;
 }
 /// <summary>
@@ -1499,7 +1499,7 @@ internal static COpcString* InitOpcString(COpcString* str)
 /// </summary>
 internal static COpcString* InitOpcString(COpcString* str, char* wszStr)
 {
-    *((int*)(((byte*)str) + 0x0)) = 0;
+    *((int*)str) = 0;
     SetOpcString(str, wszStr);
     return str;
 }
@@ -1510,8 +1510,8 @@ internal static COpcString* InitOpcString(COpcString* str, char* wszStr)
 /// </summary>
 internal static COpcString* InitOpcString(COpcString* str, COpcString* cStr)
 {
-    *((int*)(((byte*)str) + 0x0)) = 0;
-    if (cStr != str && *((int*)(((byte*)cStr) + 0x0)) != 0)
+    *((int*)str) = 0;
+    if (cStr != str && *((int*)cStr) != 0)
     {
         ClearOpcString(str);
         var buffer = *((int**)cStr);
@@ -1539,7 +1539,7 @@ internal static void ReleaseOpcString(COpcString* str)
 /// </summary>
 internal static char* GetOpcStringBuffer(COpcString* str)
 {
-    var buffer = *((COpcString.TStrBuf**)(((byte*)str) + 0x0));
+    var buffer = *((COpcString.TStrBuf**)str);
     if (buffer == null)
     {
         return null;
@@ -1554,8 +1554,8 @@ internal static COpcString* AssignIfDifferent(COpcString* str, COpcString* cStr)
 {
     if (cStr != str)
     {
-        var source = *((int*)(((byte*)cStr) + 0x0));
-        var current = *((int*)(((byte*)str) + 0x0));
+        var source = *((int*)cStr);
+        var current = *((int*)str);
         if (source != current)
         {
             ClearOpcString(str);
@@ -1574,7 +1574,7 @@ internal static COpcString* AssignIfDifferent(COpcString* str, COpcString* cStr)
 /// </summary>
 internal static bool IsEmptyOpcString(COpcString* str)
 {
-    return *((int*)(((byte*)str) + 0x0)) == 0;
+    return *((int*)str) == 0;
 }
 /// <summary>
 /// Returns the index of the first occurrence of tsTarget, or -1 when there is no buffer, either
@@ -1583,7 +1583,7 @@ internal static bool IsEmptyOpcString(COpcString* str)
 /// </summary>
 internal static int FindSubstringForward(COpcString* str, char* tsTarget)
 {
-    var buffer = *((COpcString.TStrBuf**)(((byte*)str) + 0x0));
+    var buffer = *((COpcString.TStrBuf**)str);
     if (buffer == null)
     {
         return -1;
@@ -1626,7 +1626,7 @@ internal static int FindSubstringForward(COpcString* str, char* tsTarget)
 /// </summary>
 internal static int FindSubstringBackward(COpcString* str, char* tsTarget)
 {
-    var buffer = *((COpcString.TStrBuf**)(((byte*)str) + 0x0));
+    var buffer = *((COpcString.TStrBuf**)str);
     if (buffer == null)
     {
         return -1;
@@ -1699,7 +1699,7 @@ internal static void InitOpcText(COpcText* text)
 {
     // ClearOpcString is called on memory that has not been set up yet, so it must tolerate the
     // string slots it is given.
-    ClearOpcString((COpcString*)(((byte*)text) + 0x0));
+    ClearOpcString((COpcString*)text);
     *((int*)(((byte*)text) + 0x4)) = 1;
     ClearOpcString((COpcString*)(((byte*)text) + 0x8));
     *((int*)(((byte*)text) + 0xc)) = 0;
@@ -1838,7 +1838,7 @@ internal static bool CompareText(COpcText* cToken, char* szValue1, char* szValue
 /// </summary>
 internal static COpcTextReader* InitTextReader(COpcTextReader* reader, char* szBuffer, uint uLength)
 {
-    *((void**)(((byte*)reader) + 0x0)) = null;
+    *((void**)reader) = null;
     *((int*)(((byte*)reader) + 0x4)) = 0;
     *((int*)(((byte*)reader) + 0x8)) = 0;
     if (szBuffer != null)
@@ -1860,7 +1860,7 @@ internal static COpcTextReader* InitTextReader(COpcTextReader* reader, char* szB
         *((int*)(((byte*)reader) + 0x4)) = (int)length;
         // Space for length characters plus one more, so a 5-character input takes 12 bytes.
         void* buffer = OpcAlloc(length * 2 + 2);
-        *((void**)(((byte*)reader) + 0x0)) = buffer;
+        *((void**)reader) = buffer;
         wcsncpy((char*)buffer, szBuffer, (uint)(*((int*)(((byte*)reader) + 0x4))));
         *((int*)(((byte*)reader) + 0x8)) = *((int*)(((byte*)reader) + 0x4));
     }
@@ -1871,7 +1871,7 @@ internal static COpcTextReader* InitTextReader(COpcTextReader* reader, char* szB
 /// </summary>
 internal static void DisposeTextReader(COpcTextReader* reader)
 {
-    OpcFree(*((void**)(((byte*)reader) + 0x0)));
+    OpcFree(*((void**)reader));
     return;
 }
 /// <summary>
@@ -1916,10 +1916,10 @@ internal static bool SearchTextFromStart(COpcTextReader* reader, COpcText* cText
         {
             return false;
         }
-        if (CompareText(cText, *((char**)(((byte*)reader) + 0x0)) + position, search, (uint)searchLength))
+        if (CompareText(cText, *((char**)reader) + position, search, (uint)searchLength))
         {
             uint last = (uint)searchLength + position;
-            SetTokenText(cText, *((char**)(((byte*)reader) + 0x0)) + position, last - position);
+            SetTokenText(cText, *((char**)reader) + position, last - position);
             *((int*)(((byte*)cText) + 0x2c)) = (int)position;
             *((int*)(((byte*)cText) + 0x30)) = (int)last - 1;
             return true;
@@ -1956,7 +1956,7 @@ internal static bool SearchTextFromCursor(COpcTextReader* reader, COpcText* cTex
         }
         if (IsDelimiter(reader, cText, position))
         {
-            SetTokenText(cText, *((char**)(((byte*)reader) + 0x0)) + start, position - start);
+            SetTokenText(cText, *((char**)reader) + start, position - start);
             *((int*)(((byte*)cText) + 0x2c)) = (int)start;
             *((int*)(((byte*)cText) + 0x30)) = (int)position - 1;
             return true;
@@ -1966,7 +1966,7 @@ internal static bool SearchTextFromCursor(COpcTextReader* reader, COpcText* cTex
     *((sbyte*)(((byte*)cText) + 0x3e)) = 1;
     if (*((byte*)(((byte*)cText) + 0x1b)) != 0)
     {
-        SetTokenText(cText, *((char**)(((byte*)reader) + 0x0)) + start, position - start);
+        SetTokenText(cText, *((char**)reader) + start, position - start);
         *((int*)(((byte*)cText) + 0x2c)) = (int)start;
         *((int*)(((byte*)cText) + 0x30)) = (int)position - 1;
         return true;
