@@ -734,7 +734,7 @@ internal static int AddRefServer(COpcHdaServerImpl* server)
     {
         // E_FAIL. The counter is left unchanged and the server is not initialized when the data
         // server cannot be acquired.
-        return -2147467259;
+        return Galsanor.Core.HRESULTS.E_FAIL;
     }
     ServerCounter = ServerCounter + 1;
     *((int*)(((byte*)server) + 0x5c)) = ServerCounter;
@@ -851,7 +851,7 @@ internal static void DeleteSynchSection(COpcSynchObject* synchObject)
 /// </summary>
 internal static int QueryCallbackInterface(COpcHdaServer.COpcHdaCallback* callback, _GUID* iid, void** ppInterface)
 {
-    return -2147467262;
+    return Galsanor.Core.HRESULTS.E_NOINTERFACE;
 }
 /// <summary>
 /// This callback keeps its own count at offset 8 instead of using the shared COpcComObject layout.
@@ -922,11 +922,11 @@ internal static int ReadModifiedItemValues(COpcHdaServer* server, tagOPCHDA_TIME
 {
     if (!(htStartTime != null && htEndTime != null && dwNumItems != 0 && phServer != null && ppItemValues != null && ppErrors != null))
     {
-        return -2147024809;
+        return Galsanor.Core.HRESULTS.E_INVALIDARG;
     }
     *ppItemValues = null;
     *ppErrors = null;
-    return -2147467263;
+    return Galsanor.Core.HRESULTS.E_NOTIMPL;
 }
 /// <summary>
 /// Another entry point to ResetVsBlockTable with identical behaviour.
@@ -1172,7 +1172,7 @@ internal static int GetCommonLcid(COpcCommon* common, uint* pdwLcid)
 {
     if (pdwLcid == null)
     {
-        return -2147024809;
+        return Galsanor.Core.HRESULTS.E_INVALIDARG;
     }
     *((int*)pdwLcid) = *((int*)(((byte*)common) + 0x4));
     return 0;
@@ -1370,7 +1370,7 @@ internal static int SetOwnerSid(COpcSecurity* security, void* pOwnerSid, int bDe
     {
         // E_OUTOFMEMORY. The stored pointer is already null because the failed malloc result was
         // written first.
-        return -2147024882;
+        return Galsanor.Core.HRESULTS.E_OUTOFMEMORY;
     }
     if (CopySid(length, copy, pOwnerSid) == 0)
     {
@@ -1449,7 +1449,7 @@ internal static int SetGroupSid(COpcSecurity* security, void* pGroupSid, int bDe
     if (copy == null)
     {
         // E_OUTOFMEMORY, returned with the group field already null.
-        return -2147024882;
+        return Galsanor.Core.HRESULTS.E_OUTOFMEMORY;
     }
     if (CopySid(length, copy, pGroupSid) == 0)
     {
