@@ -813,7 +813,7 @@ internal static void FreeHdaBufferPf(void* p)
 /// </summary>
 internal static uint AddRefHdaServer(COpcHdaServerImpl* server)
 {
-    return (uint)InterlockedIncrement((int*)(((byte*)server) + -4));
+    return (uint)InterlockedIncrement((int*)(((byte*)server) - 4));
 }
 /// <summary>
 /// Hands the enclosing object, 8 bytes before the interface pointer, to ReleaseComObject, which
@@ -821,7 +821,7 @@ internal static uint AddRefHdaServer(COpcHdaServerImpl* server)
 /// </summary>
 internal static uint ReleaseHdaServer(COpcHdaServerImpl* server)
 {
-    return ReleaseComObject((COpcComObject*)(((byte*)server) + -8));
+    return ReleaseComObject((COpcComObject*)(((byte*)server) - 8));
 }
 internal static void FreeCallbackBuffer(void* p)
 {
@@ -835,11 +835,11 @@ internal static void FreeSynchBuffer(void* p)
 }
 internal static uint AddRefHdaBrowser(COpcHdaBrowser* browser)
 {
-    return (uint)InterlockedIncrement((int*)(((byte*)browser) + -4));
+    return (uint)InterlockedIncrement((int*)(((byte*)browser) - 4));
 }
 internal static uint ReleaseHdaBrowser(COpcHdaBrowser* browser)
 {
-    return ReleaseComObject((COpcComObject*)(((byte*)browser) + -8));
+    return ReleaseComObject((COpcComObject*)(((byte*)browser) - 8));
 }
 internal static void DeleteSynchSection(COpcSynchObject* synchObject)
 {
@@ -1206,11 +1206,11 @@ internal static bool FormatSystemMessage(ushort langID, uint dwCode, char* szMod
 /// </summary>
 internal static uint AddRefConnectionPoint(COpcConnectionPoint* connectionPoint)
 {
-    return (uint)InterlockedIncrement((int*)(((byte*)connectionPoint) + -4));
+    return (uint)InterlockedIncrement((int*)(((byte*)connectionPoint) - 4));
 }
 internal static uint ReleaseConnectionPoint(COpcConnectionPoint* connectionPoint)
 {
-    return ReleaseComObject((COpcComObject*)(((byte*)connectionPoint) + -8));
+    return ReleaseComObject((COpcComObject*)(((byte*)connectionPoint) - 8));
 }
 internal static void FreeConnectionBuffer(void* p)
 {
@@ -1232,11 +1232,11 @@ internal static void FreeBlockBuffer(void* p)
 }
 internal static uint AddRefEnumCPs(COpcEnumCPs* enumerator)
 {
-    return (uint)InterlockedIncrement((int*)(((byte*)enumerator) + -4));
+    return (uint)InterlockedIncrement((int*)(((byte*)enumerator) - 4));
 }
 internal static uint ReleaseEnumCPs(COpcEnumCPs* enumerator)
 {
-    return ReleaseComObject((COpcComObject*)(((byte*)enumerator) + -8));
+    return ReleaseComObject((COpcComObject*)(((byte*)enumerator) - 8));
 }
 /// <summary>
 /// Resets the enumerator's cursor at offset 8 to the value held at offset 0xc and always returns
@@ -1249,11 +1249,11 @@ internal static int ResetEnumCPs(COpcEnumCPs* enumerator)
 }
 internal static uint AddRefEnumString(COpcEnumString* enumerator)
 {
-    return (uint)InterlockedIncrement((int*)(((byte*)enumerator) + -4));
+    return (uint)InterlockedIncrement((int*)(((byte*)enumerator) - 4));
 }
 internal static uint ReleaseEnumString(COpcEnumString* enumerator)
 {
-    return ReleaseComObject((COpcComObject*)(((byte*)enumerator) + -8));
+    return ReleaseComObject((COpcComObject*)(((byte*)enumerator) - 8));
 }
 /// <summary>
 /// Moves the cursor at offset 8 forward by celt against the count at 0xc. If that would pass the
