@@ -10,7 +10,7 @@ internal unsafe partial class Module1
 internal static extern void* AllocateMemory(uint p0);
 /// <summary>
 /// The second argument is the size of the block in bytes. ReleaseVsBlock, ReleaseOpcBlock,
-/// ReleaseVsBlockChain and ReleaseComBlock pass 8 and ReleaseCallback passes 12, so each caller's
+/// ReleaseVsTableBlock and ReleaseComBlock pass 8 and ReleaseCallback passes 12, so each caller's
 /// value must match the size of the object it frees.
 /// </summary>
 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
@@ -938,7 +938,7 @@ internal static void ClearVsBlockTable(VsBlockStore* store)
 }
 /// <summary>
 /// Same walk as ClearVsBlockList, but for VsBlockStore. It frees each chained block and its payload
-/// through ReleaseVsBlockChain and then zeroes all five fields, leaving the store empty and
+/// through ReleaseVsTableBlock and then zeroes all five fields, leaving the store empty and
 /// reusable.
 /// </summary>
 internal static void ResetVsBlockTable(VsBlockStore* store)
@@ -951,7 +951,7 @@ internal static void ResetVsBlockTable(VsBlockStore* store)
         {
             // The next link must be read before the block is freed.
             next = *(VsBlockStore.CVsBlock**)block;
-            ReleaseVsBlockChain(block, 1);
+            ReleaseVsTableBlock(block, 1);
             block = next;
         } while (next != null);
     }
@@ -966,7 +966,7 @@ internal static void ResetVsBlockTable(VsBlockStore* store)
 /// Same flag rules as ReleaseVsBlock. The payload is always freed, bit 1 frees the block and bit 4
 /// selects delete with size 8.
 /// </summary>
-internal static void* ReleaseVsBlockChain(VsBlockStore.CVsBlock* block, uint flags)
+internal static void* ReleaseVsTableBlock(VsBlockStore.CVsBlock* block, uint flags)
 {
     OpcFree(*(void**)((byte*)block + 4));
     if ((flags & 1) != 0)
