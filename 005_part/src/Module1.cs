@@ -802,7 +802,7 @@ internal static void UnadviseConnection(COpcCPContainer* container, _GUID* riid,
 {
     return;
 }
-internal static void FreeHdaBufferPf(void* p)
+internal static void FreeHdaBuffer(void* p)
 {
     OpcFree(p);
     return;
