@@ -20,10 +20,9 @@ public class CallbackSinkHDA : IHdaToolkitCallbacks
         try
         {
                 int currentThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
-                int iFound;
                 // Each managed thread calls CoInitForThread at most once; the id is recorded only
                 // after the call returns, so a call that throws is retried on the next callback.
-                if (!coInitThreads.TryGetValue(currentThreadId, out iFound))
+                if (!coInitThreads.ContainsKey(currentThreadId))
                 {
                     ServerCallbacks.CoInitForThread();
                     coInitThreads.Add(currentThreadId, currentThreadId);
