@@ -71,7 +71,7 @@ namespace Galsanor.Comms.Win
         {
             // Share mode 0 asks for exclusive access, so a port already held by another handle
             // fails to open.
-            hPort = CreateFile(@"\\.\" + PortName, fcCreateFile.GENERIC_READ | fcCreateFile.GENERIC_WRITE, 0, IntPtr.Zero, fcCreateFile.OPEN_EXISTING, 0, IntPtr.Zero);
+            hPort = CreateFile(@"\\.\" + PortName, CreateFileConstants.GENERIC_READ | CreateFileConstants.GENERIC_WRITE, 0, IntPtr.Zero, CreateFileConstants.OPEN_EXISTING, 0, IntPtr.Zero);
             if (hPort.IsInvalid)
             {
                 // Throws an IOException carrying the system message for the last Win32 error.
@@ -115,7 +115,7 @@ namespace Galsanor.Comms.Win
             // also marks the handle invalid so it is not used again.
             if (dwError == 0 || (num != count))
             {
-                if(Marshal.GetLastWin32Error() == neLastError.ERROR_INVALID_HANDLE)
+                if(Marshal.GetLastWin32Error() == LastError.ERROR_INVALID_HANDLE)
                     hPort.SetHandleAsInvalid();
                 WinIOError();
             }
@@ -145,7 +145,7 @@ namespace Galsanor.Comms.Win
         {
             // Holds up to 512 characters of the system message.
             StringBuilder lpSource = new StringBuilder(0x200);
-            if (FormatMessage(wnFlags.FORMAT_MESSAGE_FROM_SYSTEM | wnFlags.FORMAT_MESSAGE_IGNORE_INSERTS | wnFlags.FORMAT_MESSAGE_ARGUMENT_ARRAY, new HandleRef(null, IntPtr.Zero), errorCode, 0, lpSource, lpSource.Capacity, IntPtr.Zero) != 0)
+            if (FormatMessage(FormatMessageFlags.FORMAT_MESSAGE_FROM_SYSTEM | FormatMessageFlags.FORMAT_MESSAGE_IGNORE_INSERTS | FormatMessageFlags.FORMAT_MESSAGE_ARGUMENT_ARRAY, new HandleRef(null, IntPtr.Zero), errorCode, 0, lpSource, lpSource.Capacity, IntPtr.Zero) != 0)
             {
                 return lpSource.ToString();
             }
@@ -177,7 +177,7 @@ namespace Galsanor.Comms.Win
                 lpBuffer = new byte[count];
             if (!ReadFile(hPort, lpBuffer, (uint)count, out num, IntPtr.Zero))
             {
-                if (Marshal.GetLastWin32Error() == neLastError.ERROR_INVALID_HANDLE)
+                if (Marshal.GetLastWin32Error() == LastError.ERROR_INVALID_HANDLE)
                     hPort.SetHandleAsInvalid();
                 WinIOError();
             }

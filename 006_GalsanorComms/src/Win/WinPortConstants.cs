@@ -1,5 +1,3 @@
-using System.Security.Permissions;
-
 namespace Galsanor.Comms.Win
 {
     /// <summary>
@@ -17,14 +15,14 @@ namespace Galsanor.Comms.Win
     /// FormatMessage options: take the text from the system table and leave insert markers
     /// unexpanded.
     /// </summary>
-    internal class wnFlags
+    internal class FormatMessageFlags
     {
         public const int FORMAT_MESSAGE_FROM_SYSTEM = 0x1000;
         public const int FORMAT_MESSAGE_IGNORE_INSERTS = 0x200;
         public const int FORMAT_MESSAGE_ARGUMENT_ARRAY = 0x2000;
     }
 
-    internal class neLastError
+    internal class LastError
     {
         public const int ERROR_INVALID_HANDLE = 6;
     }
@@ -32,7 +30,7 @@ namespace Galsanor.Comms.Win
     /// <summary>
     /// GENERIC_READ needs unchecked because 0x80000000 exceeds int range.
     /// </summary>
-    internal class fcCreateFile
+    internal class CreateFileConstants
     {
         public const int GENERIC_READ = unchecked((int)0x80000000);
         public const int GENERIC_WRITE = 0x40000000;
