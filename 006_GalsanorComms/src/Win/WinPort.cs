@@ -50,12 +50,12 @@ namespace Galsanor.Comms.Win
         /// <summary>
         /// Only stores the settings; nothing touches the device until Open.
         /// </summary>
-        public WinPort(string portName, int br, System.IO.Ports.Parity none, int v, System.IO.Ports.StopBits stopBits)
+        public WinPort(string portName, int baudRate, System.IO.Ports.Parity parity, int dataBits, System.IO.Ports.StopBits stopBits)
         {
             PortName = portName;
-            BaudRate = br;
-            Parity = none;
-            DataBits = v;
+            BaudRate = baudRate;
+            Parity = parity;
+            DataBits = dataBits;
             StopBits = stopBits;
         }
 
