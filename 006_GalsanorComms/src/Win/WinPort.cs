@@ -101,19 +101,18 @@ namespace Galsanor.Comms.Win
 
         internal unsafe void Write(byte[] buf, int start, int count)
         {
-            int num;
+            int written;
             // A zeroed NativeOverlapped is passed on every write, with no event handle.
             NativeOverlapped overlapped = new NativeOverlapped();
-            int dwError;
-  fixed (byte* fixStatement = buf)
+            int result;
+  fixed (byte* bufPtr = buf)
                 {
-                    dwError = WriteFile(hPort, fixStatement + start, count, out num, ref overlapped);
-                    Marshal.GetLastWin32Error();
+                    result = WriteFile(hPort, bufPtr + start, count, out written, ref overlapped);
                 }
 
             // A failed call or a short write both raise an IOException; an invalid-handle error
             // also marks the handle invalid so it is not used again.
-            if (dwError == 0 || (num != count))
+            if (result == 0 || (written != count))
             {
                 if(Marshal.GetLastWin32Error() == LastError.ERROR_INVALID_HANDLE)
                     hPort.SetHandleAsInvalid();
@@ -144,13 +143,13 @@ namespace Galsanor.Comms.Win
         internal static string GetMessage(int errorCode)
         {
             // Holds up to 512 characters of the system message.
-            StringBuilder lpSource = new StringBuilder(0x200);
-            if (FormatMessage(FormatMessageFlags.FORMAT_MESSAGE_FROM_SYSTEM | FormatMessageFlags.FORMAT_MESSAGE_IGNORE_INSERTS | FormatMessageFlags.FORMAT_MESSAGE_ARGUMENT_ARRAY, new HandleRef(null, IntPtr.Zero), errorCode, 0, lpSource, lpSource.Capacity, IntPtr.Zero) != 0)
+            StringBuilder message = new StringBuilder(0x200);
+            if (FormatMessage(FormatMessageFlags.FORMAT_MESSAGE_FROM_SYSTEM | FormatMessageFlags.FORMAT_MESSAGE_IGNORE_INSERTS | FormatMessageFlags.FORMAT_MESSAGE_ARGUMENT_ARRAY, new HandleRef(null, IntPtr.Zero), errorCode, 0, message, message.Capacity, IntPtr.Zero) != 0)
             {
-                return lpSource.ToString();
+                return message.ToString();
             }
             // Example: error code 5 yields "0x00000005" in the fallback text.
-            return string.Format("неизвестная ошибка: 0x{0:X8}", (object)errorCode);
+            return string.Format("неизвестная ошибка: 0x{0:X8}", errorCode);
         }
 
         internal static void WinIOError()
@@ -158,7 +157,7 @@ namespace Galsanor.Comms.Win
             WinIOError(Marshal.GetLastWin32Error(), string.Empty);
         }
 
-        internal static void WinIOError(int errorCode, string str)
+        internal static void WinIOError(int errorCode, string portName)
         {
             // The HResult puts the Win32 code into the 0x8007 facility, e.g. code 2 becomes
             // 0x80070002.
@@ -169,23 +168,23 @@ namespace Galsanor.Comms.Win
         [DebuggerNonUserCode]
         internal int Read(byte[] buf, int start, int count)
         {
-            uint num;
+            uint bytesRead;
             byte[] lpBuffer = buf;
             // With a nonzero start, the read goes into a temporary buffer of count bytes and is
             // copied to buf at start.
             if (start != 0)
                 lpBuffer = new byte[count];
-            if (!ReadFile(hPort, lpBuffer, (uint)count, out num, IntPtr.Zero))
+            if (!ReadFile(hPort, lpBuffer, (uint)count, out bytesRead, IntPtr.Zero))
             {
                 if (Marshal.GetLastWin32Error() == LastError.ERROR_INVALID_HANDLE)
                     hPort.SetHandleAsInvalid();
                 WinIOError();
             }
             // Zero bytes read is treated as the read timeout expiring.
-            if (num == 0)
+            if (bytesRead == 0)
                 throw new TimeoutException();
-            if (start != 0) Array.Copy(lpBuffer,0,buf, start, num);
-            return (int)num;
+            if (start != 0) Array.Copy(lpBuffer,0,buf, start, bytesRead);
+            return (int)bytesRead;
         }
 
         /// <summary>
