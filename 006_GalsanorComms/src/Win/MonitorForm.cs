@@ -44,7 +44,7 @@ namespace Galsanor.Comms.Win
         private const string ALL_ITEMS = "[все]";
         private int lastScroll = 0;
 
-        private void comboBox1_DropDown(object sender, EventArgs e) {
+        private void filterComboBox_DropDown(object sender, EventArgs e) {
             var conns = owner.GetConnections();
             var addrs = new HashSet<string>();
             for (int i = 0; i < conns.Length; i++) {
@@ -57,7 +57,7 @@ namespace Galsanor.Comms.Win
             filterComboBox.Items.AddRange(addrs.ToArray());
         }
 
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e) {
+        private void filterComboBox_SelectedIndexChanged(object sender, EventArgs e) {
             string filter = "";
             if (!string.IsNullOrWhiteSpace(filterComboBox.Text) && filterComboBox.Text != ALL_ITEMS) {
                 filter = string.Format("address='{0}'", filterComboBox.Text.Replace("'", "''"));
