@@ -181,10 +181,10 @@ namespace Galsanor.Comms.Win
             if (cachedRow == null) return;
 
             if (e.ColumnIndex == colEvent.Index || e.ColumnIndex == colInfo.Index) {
-                var meterE = cachedRow[tcEventObj.Ordinal] as Connection.MonitorEvent;
-                if (meterE != null) {
+                var cachedEvt = cachedRow[tcEventObj.Ordinal] as Connection.MonitorEvent;
+                if (cachedEvt != null) {
                     var clr = Color.Black;
-                    eventColors.TryGetValue(meterE.evtType, out clr);
+                    eventColors.TryGetValue(cachedEvt.evtType, out clr);
                     e.CellStyle.ForeColor = clr;
                 }
             }
@@ -387,10 +387,10 @@ namespace Galsanor.Comms.Win
             description = "";
             title = "";
             try {
-                var fmtIndex = detectProtocol(rawPkt);
-                if (fmtIndex.HasValue && fmtIndex.Value == BusProtocolType.Galsanor6) {
+                var protocol = detectProtocol(rawPkt);
+                if (protocol.HasValue && protocol.Value == BusProtocolType.Galsanor6) {
                     describePacket6(rawPkt, out title, out description);
-                } else if (fmtIndex.HasValue && fmtIndex.Value == BusProtocolType.Galsanor4) {
+                } else if (protocol.HasValue && protocol.Value == BusProtocolType.Galsanor4) {
                     describePacket4(rawPkt, out title, out description);
                 }
             } catch (Exception ex) {
