@@ -230,18 +230,18 @@ namespace Galsanor.Comms.Win
         private BusProtocolType? detectProtocol(byte[] rawPkt) {
             if (rawPkt.Length < 6) return null;
 
-            int hpos = Galsanor.Meters.Galsanor6.Packet.FindMarker(rawPkt, 0, rawPkt.Length, (byte)0x10, (byte)0x01);
-            int spos = Galsanor.Meters.Galsanor6.Packet.FindMarker(rawPkt, 0, rawPkt.Length, (byte)0x10, (byte)0x02);
-            int epos = Galsanor.Meters.Galsanor6.Packet.FindMarker(rawPkt, 0, rawPkt.Length, (byte)0x10, (byte)0x03);
+            int hpos = Galsanor.Meters.Galsanor6.Packet.FindMarker(rawPkt, 0, rawPkt.Length, Galsanor6.Packet.DLE, Galsanor6.Packet.SOH);
+            int spos = Galsanor.Meters.Galsanor6.Packet.FindMarker(rawPkt, 0, rawPkt.Length, Galsanor6.Packet.DLE, Galsanor6.Packet.STX);
+            int epos = Galsanor.Meters.Galsanor6.Packet.FindMarker(rawPkt, 0, rawPkt.Length, Galsanor6.Packet.DLE, Galsanor6.Packet.ETX);
             if (hpos >= 0 && spos > 0 && epos > 0 && hpos < spos && spos < epos) {
                 return BusProtocolType.Galsanor6;
             }
 
-            if (rawPkt[0] == 0x10 && rawPkt[rawPkt.Length - 1] == 0x16) {
+            if (rawPkt[0] == M4.START && rawPkt[rawPkt.Length - 1] == M4.END) {
                 return BusProtocolType.Galsanor4;
             }
 
-            if (rawPkt[0] == 0x10 && rawPkt[2] == 0x90) {
+            if (rawPkt[0] == M4.START && rawPkt[2] == (byte)M4.Opcode.EXT) {
                 int dLen = (rawPkt[6] << 8) | rawPkt[5];
                 if (7 + dLen + 2 == rawPkt.Length) {
                     return BusProtocolType.Galsanor4;
