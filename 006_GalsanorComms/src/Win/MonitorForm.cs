@@ -100,8 +100,7 @@ namespace Galsanor.Comms.Win
             if (eventsTable.Rows.Count > 0) {
                 var prevObj = eventsTable.Rows[eventsTable.Rows.Count - 1][tcEventObj] as Connection.MonitorEvent;
                 if (prevObj != null) {
-                    DateTime prevTime = prevObj.timestamp;
-                    var dt = (evtObj.timestamp - prevTime).TotalSeconds;
+                    var dt = (evtObj.timestamp - prevObj.timestamp).TotalSeconds;
                     devts = "+" + dt.ToString("F3");
                 }
             }
@@ -310,8 +309,7 @@ namespace Galsanor.Comms.Win
                                 tagVal = parsedObj.ToString();
                             }
                         }
-                        var soffs = string.Format("тэг 0x{0:X2}({1}): '{2}'", tag, tagTypeDsc, tagVal);
-                        sb.AppendLine(soffs);
+                        sb.AppendLine(string.Format("тэг 0x{0:X2}({1}): '{2}'", tag, tagTypeDsc, tagVal));
                         i += tagLen;
                     }
                 }
