@@ -525,7 +525,7 @@ namespace Galsanor.Core
             }
             catch
             {
-                return unchecked((int)0x80010105);
+                return HRESULTS.E_EXCEPTION;
             }
         }
         public int UI_WriteDA(string Tag, object Value, out int Error)
@@ -983,7 +983,7 @@ namespace Galsanor.Core
                 Log(CommsLogLevel.ERROR, Facilities.Core, "DA interface", ex.GetType().Name + ": " + ex.Message, ex.StackTrace);
                 handles = null;
                 err = null;
-                return unchecked((int)0x80010105);
+                return HRESULTS.E_EXCEPTION;
             }
         }
         public void DA_ReleaseHandles(int[] handles)
@@ -1060,7 +1060,7 @@ namespace Galsanor.Core
             catch (Exception ex)
             {
                 Log(CommsLogLevel.ERROR, Facilities.Core, "DA interface", ex.GetType().Name + ": " + ex.Message, ex.StackTrace);
-                return unchecked((int)0x80010105);
+                return HRESULTS.E_EXCEPTION;
             }
         }
         public int DA_QueryProperties(int ItemHandle, out int numProp, out int[] IDs, out string[] Names, out string[] Descriptions, out object[] Values)
@@ -1094,7 +1094,7 @@ namespace Galsanor.Core
             catch (Exception ex)
             {
                 Log(CommsLogLevel.ERROR, Facilities.Core, "DA interface", ex.GetType().Name + ": " + ex.Message, ex.StackTrace);
-                return unchecked((int)0x80010105);
+                return HRESULTS.E_EXCEPTION;
             }
         }
         public int DA_GetPropertyValue(int ItemHandle, int pID, out object Value)
@@ -1117,7 +1117,7 @@ namespace Galsanor.Core
             catch (Exception ex)
             {
                 Log(CommsLogLevel.ERROR, Facilities.Core, "DA interface", ex.GetType().Name + ": " + ex.Message, ex.StackTrace);
-                return unchecked((int)0x80010105);
+                return HRESULTS.E_EXCEPTION;
             }
         }
         public DasAsyncResult DA_BeginWrite(int[] handles, object[] values)
@@ -1136,7 +1136,7 @@ namespace Galsanor.Core
                     }
                     else
                     {
-                        req = new IOCompletedRequest(unchecked((int)0xC0040006));
+                        req = new IOCompletedRequest(HRESULTS.OPC_E_BADRIGHTS);
                     }
                     if (item is BusControlItem)
                     {
@@ -1173,8 +1173,8 @@ namespace Galsanor.Core
             {
                 if (batch.Cancelled)
                 {
-                    errors[i] = unchecked((int)0x80004004);
-                    result = unchecked((int)0x80004004);
+                    errors[i] = HRESULTS.E_ABORT;
+                    result = HRESULTS.E_ABORT;
                 }
                 else
                 {
@@ -1200,7 +1200,7 @@ namespace Galsanor.Core
             catch (Exception ex)
             {
                 Log(CommsLogLevel.ERROR, Facilities.Core, "DA interface", ex.GetType().Name + ": " + ex.Message, ex.StackTrace);
-                return unchecked((int)0x80010105);
+                return HRESULTS.E_EXCEPTION;
             }
         }
         private static int readOpsSorter(ReadTagRequest a, ReadTagRequest b)
@@ -1223,7 +1223,7 @@ namespace Galsanor.Core
                 }
                 if (item.AccessRights != OPCAccess.READABLE && item.AccessRights != OPCAccess.READWRITEABLE) 
                 { 
-                    reqs[i] = new IOCompletedRequest(unchecked((int)0xC0040006)); 
+                    reqs[i] = new IOCompletedRequest(HRESULTS.OPC_E_BADRIGHTS); 
                     continue;
                 }
                 if (!(item is BusControlItem) && (item.OwnerCounter.OwnerBus.BusState == BusState.Stop ||
@@ -1343,7 +1343,7 @@ namespace Galsanor.Core
             catch (Exception ex)
             {
                 Log(CommsLogLevel.ERROR, Facilities.Core, "DA interface", ex.GetType().Name + ": " + ex.Message, ex.StackTrace);
-                return unchecked((int)0x80010105);
+                return HRESULTS.E_EXCEPTION;
             }
         }
 
@@ -1356,7 +1356,7 @@ namespace Galsanor.Core
             catch (Exception ex)
             {
                 Log(CommsLogLevel.ERROR, Facilities.Core, "DA interface", ex.GetType().Name + ": " + ex.Message, ex.StackTrace);
-                return unchecked((int)0x80010105);
+                return HRESULTS.E_EXCEPTION;
             }
         }
         private int _daClientCount = 0;
@@ -1392,7 +1392,7 @@ namespace Galsanor.Core
             catch (Exception ex)
             {
                 Log(CommsLogLevel.ERROR, Facilities.Core, "DA interface", ex.GetType().Name + ": " + ex.Message, ex.StackTrace);
-                toolkitResult = unchecked((int)0x80010105);
+                toolkitResult = HRESULTS.E_EXCEPTION;
             }
             return toolkitResult;
         }
@@ -1974,7 +1974,7 @@ namespace Galsanor.Core
             {
                 if (batch.Cancelled)
                 {
-                    errors[i] = unchecked((int)0x80004004);
+                    errors[i] = HRESULTS.E_ABORT;
                     itemsData[i] = null;
                 }
                 else

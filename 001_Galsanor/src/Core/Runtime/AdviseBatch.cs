@@ -60,7 +60,7 @@ namespace Galsanor.Core.Runtime
 							callbackSeries[i] = new Galsanor.Meters.HistoricalSeries();
 							callbackSeries[i].ClientHandle = req.ClientHandle;
 							callbackSeries[i].Data = new List<Meters.VQT>();
-							callbackErrors[i] = 0x40041002;
+							callbackErrors[i] = HRESULTS.OPC_S_NODATA;
 						}
 					}
 				}

@@ -92,7 +92,7 @@ namespace Galsanor.Core.Runtime
             M4ArchiveRecord[] records;
             ArchiveMContInfo cont = req.Tag as ArchiveMContInfo;
             if (req.Tag == null) { cont = new ArchiveMContInfo(req.InitialTime); req.Tag = cont; }
-            if (req.ReadDirection == ReadDir.ToPast) { return unchecked((int)0x80004001); }
+            if (req.ReadDirection == ReadDir.ToPast) { return HRESULTS.E_NOTIMPL; }
             if (cont.start == DateTime.MinValue || (req.StopTime != DateTime.MinValue && cont.start > req.StopTime)
                 || (req.NumValues > 0 && req.Data.Count >= req.NumValues)) { return 0; }
 

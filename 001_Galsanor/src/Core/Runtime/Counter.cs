@@ -471,7 +471,7 @@ namespace Galsanor.Core.Runtime
         {
           if (req.Data.Count == 0)
           {
-            reqResult = 0x40041002; //no data
+            reqResult = HRESULTS.OPC_S_NODATA; //no data
           }
 
           else if (!req.IncludeBounds && req.StopTime != DateTime.MinValue

@@ -466,7 +466,7 @@ namespace Galsanor.Core.Runtime
 				error = Result;
 				// A successful read that produced no points is reported with 0x40041002 instead.
 				if (HRESULTS.Succeeded(error) && series.Data.Count == 0)
-					error = 0x40041002;
+					error = HRESULTS.OPC_S_NODATA;
 				Data.Clear();
 			}
 		}
