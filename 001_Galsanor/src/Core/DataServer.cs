@@ -318,7 +318,7 @@ namespace Galsanor.Core
             else if (node is CBus)
             {
                 BusControlCfgItem ctlItem;
-                if (!node.Leafs.KeyExist("state"))
+                if (!node.Leafs.KeyExist(BusControlCfgItem.DefaultName))
                 {
                     ctlItem = new BusControlCfgItem(node as CBus);
                     node.Leafs.Add(ctlItem);
@@ -326,7 +326,7 @@ namespace Galsanor.Core
                 }
                 else
                 {
-                    ctlItem = node.Leafs.GetLeaf("state") as BusControlCfgItem;
+                    ctlItem = node.Leafs.GetLeaf(BusControlCfgItem.DefaultName) as BusControlCfgItem;
                 }
                 allItems.Add(ctlItem.NamePath, ctlItem.RuntimeElement as BusControlItem);
                 if (node is CBus4)
@@ -505,9 +505,9 @@ namespace Galsanor.Core
                             Values[i] = HRESULTS.Succeeded(rdReq.Result) ? rdReq.Value : null;
                             Qualities[i] = rdReq.Quality;
                             //EU
-                            object dummy;
-                            int res = DA_GetPropertyValue(handles[i], 100, out dummy);
-                            if (res == 0) { EUs[i] = Convert.ToString(dummy); }
+                            object eu;
+                            int res = DA_GetPropertyValue(handles[i], (int)DAProperties.EngUnits, out eu);
+                            if (res == 0) { EUs[i] = Convert.ToString(eu); }
                             Timestamps[i] = rdReq.TimeStamp.ToLocalTime();
                             Formats[i] = rdReq.Item.DisplayFormat;
                         }
@@ -2179,7 +2179,7 @@ namespace Galsanor.Core
             {
                 HdaClientCount = 0;
                 Instance.Log(CommsLogLevel.INFORMATION, Facilities.Core, null, "HDA интерфейс отключился", null);
-                cancelHdaTransactions(-1);
+                cancelHdaTransactions(HDA_CLIENT_ANY);
                 hdaCallbacks = null;
                 ClientConnectionsChanged();
             }
@@ -2193,7 +2193,7 @@ namespace Galsanor.Core
                 List<KeyValuePair<int, IORequestBatch>> transactions = new List<KeyValuePair<int, IORequestBatch>>();
                 foreach (var kv in asyncBatchList)
                 {
-                    if (kv.Value.cltInstanceID == clientInstanceId || clientInstanceId == -1)
+                    if (kv.Value.cltInstanceID == clientInstanceId || clientInstanceId == HDA_CLIENT_ANY)
                     {
                         transactions.Add(kv);
                     }
