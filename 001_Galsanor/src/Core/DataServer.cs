@@ -371,9 +371,9 @@ namespace Galsanor.Core
                 }
                 bool cnflct = false;
                 //Начинаем проверку
-                foreach (object node in this.config.Leafs)
+                foreach (CNode node in this.config.Leafs)
                 {
-                    Bus other = ((CNode)node).RuntimeElement as Bus;
+                    Bus other = node.RuntimeElement as Bus;
                     if (other != null && other != bus && other.Connection.ConflictsWith(bus.Connection))
                     {
                         cnflct = true;
@@ -409,9 +409,9 @@ namespace Galsanor.Core
             Log(CommsLogLevel.INFORMATION, Facilities.Core, "", "запуск сервера", reason);
 
             //runtime objects creation
-            foreach (object node in this.config.Leafs)
+            foreach (CNode node in this.config.Leafs)
             {
-                (((CNode)node).RuntimeElement as Bus)?.Start();
+                (node.RuntimeElement as Bus)?.Start();
             }
             SrvState = OpcServerState.OPC_STATUS_RUNNING;
         }
@@ -1257,9 +1257,8 @@ namespace Galsanor.Core
                 }
                 readOps.Sort(readOpsSorter);
                 Counter lastCounter = null;
-                foreach (ReadTagRequest it in readOps)
+                foreach (ReadTagRequest req in readOps)
                 {
-                    ReadTagRequest req = it as ReadTagRequest;
                     if (req.Item.OwnerCounter != lastCounter)
                     {
                         if (lastCounter != null) 
