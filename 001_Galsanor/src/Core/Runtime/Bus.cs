@@ -274,9 +274,9 @@ namespace Galsanor.Core.Runtime
             {
                 mConnection.Open();
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                if ((ex2 is ECommException) && (ex2 as ECommException).Severity == ExcSeverity.Fatal)
+                if ((ex is ECommException) && (ex as ECommException).Severity == ExcSeverity.Fatal)
                 {
                     BusState = BusState.Stop;
                 }
@@ -317,8 +317,8 @@ namespace Galsanor.Core.Runtime
         private DateTime lastKeepaliveSent = DateTime.MinValue;
         private void doKeepalives() {
             if (cfgBus.KeepaliveInterval == 0) { return; }
-            DateTime LasComm = new DateTime(Math.Max(mConnection.LastRXTime.Ticks, this.lastKeepaliveSent.Ticks));
-            if ((DateTime.Now - LasComm).TotalSeconds > cfgBus.KeepaliveInterval) {
+            DateTime lastComm = new DateTime(Math.Max(mConnection.LastRXTime.Ticks, this.lastKeepaliveSent.Ticks));
+            if ((DateTime.Now - lastComm).TotalSeconds > cfgBus.KeepaliveInterval) {
                 //если ничего не было принято или отправлено за KeepaliveInterval секунд, следует отправить keepalive пакет. 
                 mConnection.Write(new Byte[1], 0, 1);
                 lastKeepaliveSent = DateTime.Now;
@@ -332,8 +332,8 @@ namespace Galsanor.Core.Runtime
         /// </summary>
         private void ThreadProc()
         {
-            int badConnWaitSec = RADIUS_INITIAL_BUS_WAIT;
-            int toCntBusBusyWait= RADIUS_INITIAL_BUS_WAIT;
+            int badConnWaitMs = RADIUS_INITIAL_BUS_WAIT;
+            int radiusBusyWaitMs= RADIUS_INITIAL_BUS_WAIT;
             bool busy = false; bool restoreRequired = false; bool counterProcessed; Counter ctr;
             IEnumerator ie = cfgNode.Leafs.GetEnumerator();
 
@@ -378,7 +378,7 @@ namespace Galsanor.Core.Runtime
                         if (mConnection is RadiusConnection)
                         {
                             ((RadiusConnection)mConnection).checkReleaseBus(false);
-                            toCntBusBusyWait = RADIUS_INITIAL_BUS_WAIT;
+                            radiusBusyWaitMs = RADIUS_INITIAL_BUS_WAIT;
                         }
                         counterProcessed = true;
                     }
@@ -399,7 +399,7 @@ namespace Galsanor.Core.Runtime
                     }
 
                     if (BusState == BusState.Connected) {
-                        badConnWaitSec = RADIUS_INITIAL_BUS_WAIT;
+                        badConnWaitMs = RADIUS_INITIAL_BUS_WAIT;
                     }
 
                     // авто-протирка шины (автоматическое закрытие коммуникационного порта для модема)
@@ -448,8 +448,8 @@ namespace Galsanor.Core.Runtime
                         if (ex is ECommException && (ex as ECommException).Severity == ExcSeverity.SevereWaitRecover)
                         {
                             DataServer.Instance.Log(CommsLogLevel.Debug, Facilities.Bus, Name, "ожидание доступности шины Radius");
-                            busStoppedEvent.WaitOne(toCntBusBusyWait, false);
-                            if ((toCntBusBusyWait *= 2) > 60000) toCntBusBusyWait = 60000;
+                            busStoppedEvent.WaitOne(radiusBusyWaitMs, false);
+                            if ((radiusBusyWaitMs *= 2) > 60000) radiusBusyWaitMs = 60000;
                         }
                         else if (ex is ECommException && (ex as ECommException).Severity == ExcSeverity.Fatal)
                         {
@@ -466,8 +466,8 @@ namespace Galsanor.Core.Runtime
                             this.mConnection.Close();
 
                             // выполним паузу (для того чтобы модем сам закрыл линию если это модемная шина)
-                            DataServer.Instance.Log(CommsLogLevel.Info, Facilities.Bus, Name, "пауза " + Convert.ToString(badConnWaitSec / 1000) + "c перед следующей попыткой соединения");
-                            DateTime tw = DateTime.Now.AddMilliseconds(badConnWaitSec);
+                            DataServer.Instance.Log(CommsLogLevel.Info, Facilities.Bus, Name, "пауза " + Convert.ToString(badConnWaitMs / 1000) + "c перед следующей попыткой соединения");
+                            DateTime tw = DateTime.Now.AddMilliseconds(badConnWaitMs);
                             while (DateTime.Now < tw)
                             {
                                 // если сигнал останоcтки - прервать паузу
@@ -477,7 +477,7 @@ namespace Galsanor.Core.Runtime
                             }
 
                             // при каждой попытке время следует увеличивать в два раза (но не все время...)
-                            if ((badConnWaitSec *= 2) > 300000) badConnWaitSec = 300000;
+                            if ((badConnWaitMs *= 2) > 300000) badConnWaitMs = 300000;
                             restoreRequired = true;
                         }
                     }
@@ -508,9 +508,9 @@ namespace Galsanor.Core.Runtime
                     }
                 }
             }
-            catch (Exception ex5)
+            catch (Exception ex)
             {
-                DataServer.Instance.Log(CommsLogLevel.Error, Facilities.Bus, Name, "exception in failAllPendingRequests()", ex5.Message + ":" + ex5.StackTrace);
+                DataServer.Instance.Log(CommsLogLevel.Error, Facilities.Bus, Name, "exception in failAllPendingRequests()", ex.Message + ":" + ex.StackTrace);
             }
         }
 
