@@ -170,14 +170,14 @@ namespace Galsanor.Core.Runtime
     public bool TimeQuantum(TimeQuantumFlags flags = TimeQuantumFlags.None)
     {
       bool result = false;
-      bool bdaIdle = false;
+      bool hdaBusy = false;
 
       result |= this.ProcessDaRequests(flags) | this.ProcessDAUpdates(flags);
 
-      bdaIdle = this.ProcessHDAReads(flags) | this.ProcessHDAAdvises(flags);
-      if (!bdaIdle) this.CacheMaintenance();
+      hdaBusy = this.ProcessHDAReads(flags) | this.ProcessHDAAdvises(flags);
+      if (!hdaBusy) this.CacheMaintenance();
       
-      return result || bdaIdle;
+      return result || hdaBusy;
 
     }
     private void CheckAndUpdateTimeDiff()
