@@ -1788,13 +1788,13 @@ namespace Galsanor.Core
                         default:
                             return false;
                     }
-                    string str2 = stringTime.Substring(tokens[0].Length, stringTime.Length - tokens[0].Length);
+                    string rest = stringTime.Substring(tokens[0].Length, stringTime.Length - tokens[0].Length);
                     for (int i = 1; i < tokens.Length; i++)
                     {
                         string number = tokens[i];
-                        string op = str2.Substring(0, 1);
+                        string op = rest.Substring(0, 1);
                         if (op != "+" && op != "-") return false;
-                        str2 = str2.Substring(number.Length + 1, str2.Length - number.Length - 1);
+                        rest = rest.Substring(number.Length + 1, rest.Length - number.Length - 1);
                         string nums = op;
                         for (int j = 0; j < number.Length; j++)
                         {
