@@ -203,7 +203,7 @@ namespace Galsanor.Core.Runtime
 			}
 
 			var b = ((Bus4)OwnerBus).ReadRAM(this, address, 6);
-			return new DateTime((int)2000 + b[0], b[1], b[2], b[3], b[4], b[5], DateTimeKind.Local);
+			return new DateTime(2000 + b[0], b[1], b[2], b[3], b[4], b[5], DateTimeKind.Local);
 		}
 
 		internal override void internalGetRDRH(out string s_rd, out string s_rh)
@@ -288,8 +288,8 @@ namespace Galsanor.Core.Runtime
 				{
 					CItem4L pi = pis[i];
 					int pageNo = pi.pAddress.Value / Counter4L.MAX_RAM_REQUEST_LENGTH;
-					int bitOffset = pi.pAddress.Value % Counter4L.MAX_RAM_REQUEST_LENGTH;
-					string euName= Galsanor4.getGasPressureUnits(Convert.ToByte(Galsanor4L.GetValue(pi.internalDataType, pages[pageNo], bitOffset)) & 0x3);
+					int byteOffset = pi.pAddress.Value % Counter4L.MAX_RAM_REQUEST_LENGTH;
+					string euName= Galsanor4.getGasPressureUnits(Convert.ToByte(Galsanor4L.GetValue(pi.internalDataType, pages[pageNo], byteOffset)) & 0x3);
 					euDictionary.Add(keys[i], euName);
 				}
 				return;
