@@ -162,9 +162,9 @@ namespace Galsanor.Core.Runtime
                         case (byte)ErrorCode.InvalidOrdinalOrOverflow:
                             return -2147467259;
                         case (byte)ErrorCode.NotSettable:
-                            return -1073479674;
+                            return HRESULTS.OPC_E_BADRIGHTS;
                         case (byte)ErrorCode.WrongValue:
-                            return -1073479669;
+                            return HRESULTS.OPC_E_RANGE;
                         default:
                             return -2147467259;
                     }
@@ -185,9 +185,9 @@ namespace Galsanor.Core.Runtime
                 if (wr != null) {
                     switch (wr.Value) {
                         case ErrorCode.NotSettable:
-                            return -1073479674;
+                            return HRESULTS.OPC_E_BADRIGHTS;
                         case ErrorCode.WrongValue:
-                            return -1073479669;
+                            return HRESULTS.OPC_E_RANGE;
                         default:
                             return -2147467259;
                     }

@@ -79,9 +79,9 @@ namespace Galsanor.Core.Runtime
             res = res.ToLower().Trim();
             if (!String.IsNullOrEmpty(res)) {
                 if (res.StartsWith("не вводится")) {
-                    return -1073479674;
+                    return HRESULTS.OPC_E_BADRIGHTS;
                 } else if (res.ToLower().StartsWith("значение") || res.StartsWith("индекс")) {
-                    return -1073479669;
+                    return HRESULTS.OPC_E_RANGE;
                 }
             }
             return 0;
@@ -104,7 +104,7 @@ namespace Galsanor.Core.Runtime
             }
 
             CheckNetworkInfo();
-            Counter ctr = (Counter)Item.OwnerCounter;
+            Counter ctr = Item.OwnerCounter;
             string seqNum = GetNextSequenceID();
             SPBusPacket request = SPBusPacket.BuildReadArchivePacket(srcNT, ctr.dstNT, seqNum, Item.Channel, Item.Ordinal, startTime, endTime);
             SPBusPacket response = proto6.DoRequest(request, false);
@@ -173,7 +173,7 @@ namespace Galsanor.Core.Runtime
             }
 
             CheckNetworkInfo();
-            Counter ctr = (Counter)item.OwnerCounter;
+            Counter ctr = item.OwnerCounter;
             string seqNum = GetNextSequenceID();
             DataServer.Instance.Log(CommsLogLevel.Detailed, Facilities.Counter, item.NamePath, String.Format("запрос записи за {0}", atTime), null);
             string[] data = proto6.readArchiveRecord(srcNT, ctr.dstNT, seqNum, item.Ordinal, atTime, out recTime, out prevPtr);
@@ -190,7 +190,7 @@ namespace Galsanor.Core.Runtime
 
         public string ReadRowsArchiveDescriptor(Item item) {
             CheckNetworkInfo();
-            Counter ctr = (Counter)item.OwnerCounter;
+            Counter ctr = item.OwnerCounter;
             string seqNum = GetNextSequenceID();
             SPBusPacket request = SPBusPacket.BuildReadArchiveDescriptorPacket(srcNT, ctr.dstNT, seqNum, item.Ordinal);
             SPBusPacket response = proto6.DoRequest(request, false);
