@@ -160,13 +160,13 @@ namespace Galsanor.Core.Runtime
                 if (zb[0] != null) {
                     switch (zb[0]) {
                         case (byte)ErrorCode.InvalidOrdinalOrOverflow:
-                            return -2147467259;
+                            return HRESULTS.E_FAIL;
                         case (byte)ErrorCode.NotSettable:
                             return HRESULTS.OPC_E_BADRIGHTS;
                         case (byte)ErrorCode.WrongValue:
                             return HRESULTS.OPC_E_RANGE;
                         default:
-                            return -2147467259;
+                            return HRESULTS.E_FAIL;
                     }
                 }
                 #endregion
@@ -189,7 +189,7 @@ namespace Galsanor.Core.Runtime
                         case ErrorCode.WrongValue:
                             return HRESULTS.OPC_E_RANGE;
                         default:
-                            return -2147467259;
+                            return HRESULTS.E_FAIL;
                     }
                 }
             }
