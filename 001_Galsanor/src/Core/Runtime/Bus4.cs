@@ -107,7 +107,7 @@ namespace Galsanor.Core.Runtime
                 int firstAddonAddr = items[0].AddonAddress;
                 int numBytes = items[items.Count - 1].AddonAddress + 4 - firstAddonAddr;
                 byte[] addonBytes = null;
-                if (numBytes <= 64) {
+                if (numBytes <= Counter4L.MAX_RAM_REQUEST_LENGTH) {
                     Counter4L cntr = items[0].OwnerCounter as Counter4L;
                     addonBytes = proto4.ReadRAM(cntr.Meter as Meters.Galsanor4L, ctr.dstNT, firstAddonAddr, numBytes);
                 }

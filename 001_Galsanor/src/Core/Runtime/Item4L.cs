@@ -95,7 +95,7 @@ namespace Galsanor.Core.Runtime
 			if (firstTag.InRAM && thisTag.InRAM)
 			{
 				if (thisTag.Address < firstTag.Address) return false;
-				return (thisTag.Address + Meters.Galsanor4L.SizeOf(thisTag.internalDataType) - firstTag.Address) <= 64;
+				return (thisTag.Address + Meters.Galsanor4L.SizeOf(thisTag.internalDataType) - firstTag.Address) <= Counter4L.MAX_RAM_REQUEST_LENGTH;
 			}
 			else if (!firstTag.InRAM && !thisTag.InRAM)
 			{
