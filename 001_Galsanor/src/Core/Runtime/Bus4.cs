@@ -142,7 +142,7 @@ namespace Galsanor.Core.Runtime
             bool? oper = null;
             char lastChar = (value.Length < 1) ? ' ' : value[value.Length - 1];
             if (lastChar == '*' || lastChar == '#') {
-                oper = (lastChar == '*') ? true : false;
+                oper = lastChar == '*';
                 value = value.Substring(0, value.Length - 1);
             }
 
@@ -251,7 +251,7 @@ namespace Galsanor.Core.Runtime
 
             proto4.readArchiveM4(
                 (Galsanor4M)ctr.Meter, ctr.dstNT, 
-                (byte)0, cfg.ArchiveFolder, channel, 
+                0, cfg.ArchiveFolder, channel, 
                 archiveId, startTime, endTime, 
                 nPoints, 
                 out recs, out next );
