@@ -34,19 +34,19 @@ namespace Galsanor.Core.Runtime
 			if (itGroup.Count == 0) return true;
 			if (itGroup.Count >= 16) return false;
 
-			Item6 firstTag = itGroup[itGroup.Count - 1] as Item6;
+			Item6 lastTag = itGroup[itGroup.Count - 1] as Item6;
 			Item6 thisTag = this;
 
 			return
-					(firstTag.Index == -1 && thisTag.Index == -1)
+					(lastTag.Index == -1 && thisTag.Index == -1)
 					||
 					(
-						(firstTag.Index >= 0) && (thisTag.Index >= 0)
+						(lastTag.Index >= 0) && (thisTag.Index >= 0)
 						&&
 						(
-							(firstTag.Ordinal == thisTag.Ordinal)
+							(lastTag.Ordinal == thisTag.Ordinal)
 							&&
-							(thisTag.Index == firstTag.Index + 1)
+							(thisTag.Index == lastTag.Index + 1)
 						)
 					);
 		}
