@@ -12,11 +12,4 @@ namespace Galsanor.Core
         public const int OPC_S_NODATA = 0x40041002;
         public const int OPC_E_INVALIDATTRID = unchecked((int)0xC004100C);
     }
-
-    /// <summary>
-    /// Общие коды COM (итог пакета запросов).
-    /// </summary>
-    public class COMResult : Radius.HRESULTS
-    {
-    }
 }

@@ -123,7 +123,7 @@ namespace Galsanor.Core.Runtime
             get
             {
                 if (this.cancelled)
-                    return COMResult.E_ABORT;
+                    return HRESULTS.E_ABORT;
 
                 // Example traces: results {5,5} give common code 5; {5,7} reset first_fail to null
                 // and give E_FAIL; {0,5} clear all_finished and give 1.
@@ -157,7 +157,7 @@ namespace Galsanor.Core.Runtime
                 {
                     if (first_fail != null) //if we were able to find a common error, return that
                         return (int)first_fail;
-                    return COMResult.E_FAIL; //if not, return default
+                    return HRESULTS.E_FAIL; //if not, return default
                 }
                 return 1;
             }
