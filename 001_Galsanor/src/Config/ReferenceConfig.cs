@@ -89,7 +89,7 @@ namespace Galsanor.Config
 			return m.GetType().Name.Remove(0, 1);
 		}
 
-		static ReferenceConfig build_Tree2()
+		static ReferenceConfig buildTree()
 		{
 			lock (rcfgLock)
 			{
@@ -359,7 +359,7 @@ namespace Galsanor.Config
 			{
 				lock (rcfgLock)
 				{
-					if (nodeDict == null) refConfig = build_Tree2();
+					if (nodeDict == null) refConfig = buildTree();
 				}
 				return nodeDict;
 				
