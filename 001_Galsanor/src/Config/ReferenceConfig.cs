@@ -125,7 +125,6 @@ namespace Galsanor.Config
 						throw new Exception("unsupported meter type");
 					}
 					var allTags = m.Tags.All;
-					var asTags = allTags;
 					var allArchives = m.ArchiveFields.ToArray();
 					bool cfg_showArchivesAsDA = Convert.ToBoolean(System.Configuration.ConfigurationManager.AppSettings["showX6archivesAsDA"]);
 					foreach (var ch in m.Channels) {
@@ -138,7 +137,7 @@ namespace Galsanor.Config
 						addLeafNode(cntr, cCh);
 						if(m is Galsanor6)
 						{
-							addTags6(m, asTags.Cast<DataTagDef6>().ToArray(), cCh, ch);
+							addTags6(m, allTags.Cast<DataTagDef6>().ToArray(), cCh, ch);
 							if (cfg_showArchivesAsDA)
 								addFakeIndexedTagsForArchives(m, allArchives, ch, cCh);
 						}
@@ -209,8 +208,7 @@ namespace Galsanor.Config
 						var arr_units = new string[fldsInArchive.Length];
 						for (var fIdx = 0; fIdx < fldsInArchive.Length; fIdx++)
 						{
-							var fName = fldsInArchive[fIdx].ElementType.Name.Replace("System.", "");
-							arr_fields[fIdx] = fName;
+							arr_fields[fIdx] = fldsInArchive[fIdx].ElementType.Name.Replace("System.", "");
 							var fAlias = fldsInArchive[fIdx].Name;
 							if (fAlias.EndsWith(")") && fAlias[fAlias.Length - 3] == '(')
 								fAlias = fAlias.Substring(0, fAlias.Length - 3);
