@@ -262,14 +262,14 @@ namespace Galsanor.Config
 			for(int i = 0; i < allArchrs.Length; i++)
 			{
 				var afd6 = allArchrs[i];
-				var archType = m.Archives.FirstOrDefault(x => x.ArchiveType == afd6.ArchiveType);
-				if (archType != null)
+				var archDef = m.Archives.FirstOrDefault(x => x.ArchiveType == afd6.ArchiveType);
+				if (archDef != null)
 				{
 					var nm = afd6.Address;
 					if (!string.IsNullOrEmpty(afd6.Name)) nm += "(" + afd6.Name + ")";
 					var ct = new CContainer6(cCh, nm, afd6.Address, Tag6NodeType.Array.ToString().ToLower(), afd6.Ordinal, afd6.Description);
 					addLeafNode(cCh, ct);
-					int ecount = Math.Min(archType.Capacity, 100);
+					int ecount = Math.Min(archDef.Capacity, 100);
 					{
 						{
 							// 20201013: обрезаем каждый массив до 100 записей, иначе OPC-сервер ранит отдает в форм. строке 0
