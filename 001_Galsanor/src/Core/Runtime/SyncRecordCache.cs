@@ -6,8 +6,6 @@ using Galsanor.Core.Runtime;
 using Galsanor.Comms.Protocols.M4;
 using Galsanor.Config;
 
-using M4ARec = Galsanor.Comms.Protocols.M4.M4ArchiveRecord;
-
 namespace Galsanor.Core.Runtime
 {
 	public class SyncRecordCache
@@ -169,18 +167,18 @@ namespace Galsanor.Core.Runtime
 			if (sStart == DateTime.MinValue)
 				throw new Exception("start should be supplied");
 
-			List<M4ARec> vals = new List<M4ARec>();
+			List<M4ArchiveRecord> vals = new List<M4ArchiveRecord>();
 			DateTime intvMark = GetIntervalMark(archiveType, sStart);
 
 			bool readToEnd = false;
 			if (this.cache.Count > 0)
 			{
 				Object recOrLastSpaceInt = cache.Values[cache.Count - 1];
-				DateTime cacheLastInt = recOrLastSpaceInt is M4ARec ? (recOrLastSpaceInt as M4ARec).intervalMark : (DateTime)recOrLastSpaceInt;
+				DateTime cacheLastInt = recOrLastSpaceInt is M4ArchiveRecord ? (recOrLastSpaceInt as M4ArchiveRecord).intervalMark : (DateTime)recOrLastSpaceInt;
 
 				if (intvMark < cache.Keys[0])
 				{
-					records = new Galsanor.Comms.Protocols.M4.M4ArchiveRecord[0];
+					records = new M4ArchiveRecord[0];
 					sEnd = Archive4M.AddInterval(cache.Keys[0], this.archiveType, -1);
 					return false;
 				}
@@ -203,9 +201,9 @@ namespace Galsanor.Core.Runtime
 						}
 
 						object rOrSpace = cache.Values[i];
-						if (rOrSpace is M4ARec)
+						if (rOrSpace is M4ArchiveRecord)
 						{
-							M4ARec rec = rOrSpace as M4ARec;
+							M4ArchiveRecord rec = rOrSpace as M4ArchiveRecord;
 							if (rec.dt >= sStart && (rec.dt <= sEnd || sEnd == DateTime.MinValue))
 								vals.Add(rec);
 						}
