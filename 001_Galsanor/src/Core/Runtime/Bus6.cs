@@ -266,8 +266,7 @@ namespace Galsanor.Core.Runtime
                 }
                 proto6.readTags(srcNT, ctr.dstNT, seqNum, chs, ords, out tagData, out tagEU);
             } else { //индексные параметры
-                int first_ind = first.Index;
-                int cnt = (Items[Items.Length - 1] as Item6).Index - first_ind + 1;
+                int cnt = (Items[Items.Length - 1] as Item6).Index - first.Index + 1;
                 proto6.readIndexTags(srcNT, ctr.dstNT, seqNum, first.Channel, first.Ordinal, first.Index, cnt, out tagData, out tagEU);
             }
 
