@@ -91,7 +91,7 @@ namespace Galsanor.Core.Runtime
 
         public System.Collections.IEnumerator GetEnumerator()
         {
-            return (this.requests as System.Collections.IEnumerable).GetEnumerator();
+            return this.requests.GetEnumerator();
         }
 
         public void Dispose(bool disposing)
