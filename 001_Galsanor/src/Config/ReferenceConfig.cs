@@ -67,11 +67,11 @@ namespace Galsanor.Config
 					{
 						var items = chTags.Where(x => x.NodeType == Tag6NodeType.Var && x.Ordinal == tagDef.Ordinal && x.Index.HasValue).ToList();
 						items.Sort(structureMembers6Comparer);
-						foreach (var mbType in items)
+						foreach (var memberDef in items)
 						{
-							var t = new CItem6(cCh, mbType, mbType.Index.Value, mbType.Address, mbType.Name,
-								OpcArchiveType.undefined, mbType.Description, getAccessPermissions(mbType.Kind),
-								mbType.ElementType, "", mbType.UpdateRate, "", mbType.Kind, mbType.DescriptionEx);
+							var t = new CItem6(cCh, memberDef, memberDef.Index.Value, memberDef.Address, memberDef.Name,
+								OpcArchiveType.undefined, memberDef.Description, getAccessPermissions(memberDef.Kind),
+								memberDef.ElementType, "", memberDef.UpdateRate, "", memberDef.Kind, memberDef.DescriptionEx);
 							addLeafNode(ct, t);
 						}
 					}
