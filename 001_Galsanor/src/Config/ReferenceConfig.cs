@@ -270,18 +270,14 @@ namespace Galsanor.Config
 					var ct = new CContainer6(cCh, nm, afd6.Address, Tag6NodeType.Array.ToString().ToLower(), afd6.Ordinal, afd6.Description);
 					addLeafNode(cCh, ct);
 					int ecount = Math.Min(archDef.Capacity, 100);
+					// 20201013: обрезаем каждый массив до 100 записей, иначе OPC-сервер ранит отдает в форм. строке 0
+					for (int k = 0; k < ecount; k++)
 					{
-						{
-							// 20201013: обрезаем каждый массив до 100 записей, иначе OPC-сервер ранит отдает в форм. строке 0
-							for (int k = 0; k < ecount; k++)
-							{
-								string addr = afd6.Address + "н" + (k).ToString("00");
-								string desc = afd6.Description + ", элемент " + (k).ToString();
-								var t = new CItem6(ct, afd6, k, addr, null, OpcArchiveType.undefined, desc, OPCAccess.READABLE, 
-									afd6.ElementType, "", 600, "", TagKind.PowerProfile, "");
-								addLeafNode(ct, t);
-							}
-						}
+						string addr = afd6.Address + "н" + (k).ToString("00");
+						string desc = afd6.Description + ", элемент " + (k).ToString();
+						var t = new CItem6(ct, afd6, k, addr, null, OpcArchiveType.undefined, desc, OPCAccess.READABLE, 
+							afd6.ElementType, "", 600, "", TagKind.PowerProfile, "");
+						addLeafNode(ct, t);
 					}
 				}
 			}
