@@ -35,6 +35,5 @@ namespace Galsanor.Comms.Win
         public const int GENERIC_READ = unchecked((int)0x80000000);
         public const int GENERIC_WRITE = 0x40000000;
         public const int OPEN_EXISTING = 3;
-        public const int FILE_FLAG_OVERLAPPED = 0x40000000;
     }
 }
